@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web.DynamicData;
 using System.Collections;
 using System.ComponentModel;
-using System.Data.Entity;
 using System.Drawing;
 using System.Security.Permissions;
 using System.Web;

@@ -1,4 +1,5 @@
 using _System = global::System;
+using GarlaNia.DataSources.Descriptors;
 
 namespace GarlaNia.DataSources.DataContext {
 

@@ -43,6 +43,14 @@ namespace GarlaNia.DataSources.Descriptors {
     public string TableName { get; protected set; }
 
     /// <summary>
+    /// True when no table (entity set) stands behind the entity, as with POCO classes. Entity
+    /// caches do not cache such entities.
+    /// </summary>
+    public bool DoesNotHaveSets {
+      get { return string.IsNullOrEmpty(TableName); }
+    }
+
+    /// <summary>
     /// The abstract method that gets called to load in the properties and TableName, and if EntityDAO ise used, the DisplayTextPropertyName and
     /// DefaultSortExpression.
     /// </summary>

@@ -153,6 +153,13 @@ namespace GarlaNia.DataSources.EntityCache {
       /// <param name="pDataContext"></param>
       public virtual void OnContextClosed(object pDataContext) { }
 
+      /// <summary>
+      /// Informative hook that can be customized by the subclass, called by the MemoryCache when an
+      /// entity or query of this cache is removed or expires.
+      /// </summary>
+      /// <param name="pArguments"></param>
+      protected virtual void EntryRemovedCallback(CacheEntryRemovedArguments pArguments) { }
+
       #endregion
 
    }

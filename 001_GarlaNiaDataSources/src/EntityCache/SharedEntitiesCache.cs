@@ -212,6 +212,24 @@ namespace GarlaNia.DataSources.EntityCache {
          pSB.Append(EntityTypeHash);
          pSB.Append("|");
       }
+
+      /// <summary>
+      /// The key of one entity in the entities cache: the entity type hash, then each primary key
+      /// value, each followed by "|", e.g. "&lt;hash&gt;|E|5|7|". It starts like the query keys, so
+      /// ClearAll can remove both by the type hash prefix.
+      /// </summary>
+      /// <param name="pPrimaryKeyValues"></param>
+      /// <returns></returns>
+      public virtual string GenerateCacheKey (PrimaryKeyValues pPrimaryKeyValues) {
+         StringBuilder vSB = new StringBuilder();
+         vSB.Append(EntityTypeHash);
+         vSB.Append("|E|");
+         foreach (object vValue in pPrimaryKeyValues) {
+            vSB.Append(vValue);
+            vSB.Append("|");
+         }
+         return vSB.ToString();
+      }
       
       #endregion
       #region Implement Entity Changes
@@ -229,6 +247,12 @@ namespace GarlaNia.DataSources.EntityCache {
          ClearAll();
       }
       #endregion
+
+      /// <summary>
+      /// Releases what a subclass holds. This class holds nothing to release.
+      /// </summary>
+      protected virtual void Dispose (bool disposing) {
+      }
 
    }
 

@@ -157,7 +157,7 @@ namespace GarlaNia.DataSources.EntityDAO
     /// Register query for cache key.
     /// This method handles queries of type ObjectQuery.
     /// </summary>
-    public override void RegisterForCacheKey (object pQuery, GarlaNia.DataSources.SelectArgs pSelectArgs)
+    public override void RegisterForCacheKey (object pQuery, GarlaNia.DataSources.EntityDAO.SelectArgs pSelectArgs)
       {
       if (pQuery is ObjectQuery<TEntity>)
         {

@@ -8,6 +8,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.Expressions;
+using GarlaNia.DataSources.Descriptors;
 
 namespace GarlaNia.DataSources.EntityDAO {
   /// <summary>

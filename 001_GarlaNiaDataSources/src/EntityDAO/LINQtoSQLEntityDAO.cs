@@ -3,7 +3,7 @@ using System.Linq;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using System.Collections.Generic;
-using GarlaNia.DataSources.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Web.UI.WebControls.Expressions;
 using GarlaNia.DataSources.DataContext;
 using GarlaNia.DataSources.Descriptors;

@@ -6,7 +6,7 @@ using System.Collections;
 using System.Data.SqlClient;
 using GarlaNia.DataSources.DataContext;
 using GarlaNia.DataSources.Descriptors;
-using GarlaNia.DataSources.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Text;
 
 

@@ -20,7 +20,7 @@ using System.Collections;
 using GarlaNia.DataSources.Attributes;
 using GarlaNia.DataSources.EntityCache;
 using GarlaNia.DataSources.Descriptors;
-using GarlaNia.DataSources.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 namespace GarlaNia.DataSources.EntityDAO {
   /// <summary>

@@ -69,6 +69,11 @@ namespace GarlaNia.DataSources.DynamicData.Providers {
             .OfType<ColumnProvider>().ToList();
       }
 
+      /// <summary>
+      /// The name of the table's property on the data context. Mono's runtime TableProvider lacks it.
+      /// </summary>
+      public new string DataContextPropertyName { get; protected set; }
+
       public bool TableUsesColumnDbInfoAttribute { get; private set; }
 
       public BaseEntityDescriptor EntityDescriptor { get; private set; }

@@ -118,6 +118,11 @@ namespace GarlaNia.DataSources.DynamicData.Providers {
     }
 
 
+    /// <summary>
+    /// True when the column cannot be written to. Mono's runtime ColumnProvider lacks it.
+    /// </summary>
+    public new bool IsReadOnly { get; protected set; }
+
     protected internal bool ShouldRemove {
       get;
       set;
