@@ -111,9 +111,6 @@ namespace GarlaNia.DataSources.EntityDAO
         // Every property is marked modified, so all columns are written, not only the changed
         // ones.
         lObjectContext.ObjectStateManager.ChangeObjectState (pEntity, System.Data.EntityState.Modified);
-        // AcceptAllChanges makes the attached entity Unchanged again, so only the additional
-        // changes applied after it reach SaveChanges.
-        lObjectContext.AcceptAllChanges ();
 
         ApplyAdditionalChanges (lObjectContext, pEntity);
 

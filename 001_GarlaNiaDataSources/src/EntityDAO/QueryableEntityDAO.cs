@@ -59,6 +59,7 @@ namespace GarlaNia.DataSources.EntityDAO {
     /// </summary>
     protected override object PrepareQueryFromSelectArgs(SelectArgs pSelectArgs) {
       IQueryable vQuery = GetQueryable();
+      PrepareSortExpression(pSelectArgs);
       return pSelectArgs.GetQueryable(vQuery);
     }
 
