@@ -3,6 +3,7 @@ using System.Collections;
 using System.Web;
 using System.Web.Compilation;
 using System.Web.UI;
+using System.Web.UI.WebControls;
 
 using GarlaNia.DataSources.DynamicData.Providers;
 
@@ -13,8 +14,12 @@ namespace GarlaNia.DataSources {
    /// </summary>
    public class POCODataSourceView : DataSourceView, IStateManager {
       #region Constructors
+      /// <summary>
+      /// DataSourceView's constructor subscribes to its owner's DataSourceChanged, which the
+      /// POCODataSource rejects, so the base gets an ObjectDataSource of its own as owner.
+      /// </summary>
       public POCODataSourceView (POCODataSource pOwner, string pViewName, HttpContext pContext)
-         : base(pOwner, pViewName) {
+         : base(new ObjectDataSource(), pViewName) {
          fOwner = pOwner;
       }
       #endregion
