@@ -175,6 +175,10 @@ namespace GarlaNia.DataSources
            case SourceForParameterValue.SelectArgs:
                lParameter = new SelectArgsPlaceHolderParameter();
                break;
+           case SourceForParameterValue.Unassigned:
+               // No source yet: a plain parameter that carries only the DefaultValue.
+               lParameter = CreateParameterInternal( pExistingParameter, typeof(Parameter) );
+               break;
           }
          // Every other source copies DefaultValue unchanged. Value has already gone into the
          // source-specific property.
@@ -234,6 +238,8 @@ namespace GarlaNia.DataSources
                return "DefaultValue";
             case SourceForParameterValue.SelectArgs:
                return null; 
+            case SourceForParameterValue.Unassigned:
+               return null;
 
          }
          throw new NotImplementedException();

@@ -6,8 +6,9 @@ namespace GarlaNia.DataSources
   public enum SourceForParameterValue
   {
     /// <summary>
-    /// SelectArgs takes the value from the select arguments instead of from the page or request.
+    /// Unassigned, the zero value, is a source not yet chosen. SelectArgs takes the value from the
+    /// select arguments instead of from the page or request.
     /// </summary>
-    Direct, Control, SpecialControl, FormField, QueryString, Cookie, Session, UrlRouting, Profile, SelectArgs
+    Unassigned, Direct, Control, SpecialControl, FormField, QueryString, Cookie, Session, UrlRouting, Profile, SelectArgs
   }
 }

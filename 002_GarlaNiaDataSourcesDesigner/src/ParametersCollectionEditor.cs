@@ -23,8 +23,9 @@ namespace GarlaNia.DataSources.Designer
       public ParametersCollectionEditor(Type pType)
          : base(pType)
       {
-         // The types must be filled in here, because the base editor calls the CreateNewItemTypes
-         // and CreateCollectionItemType overrides, which read fTypes.
+         // The base editor calls the CreateNewItemTypes and CreateCollectionItemType overrides,
+         // which read fTypes. Mono's CollectionEditor calls them from its own constructor, before
+         // this body runs, so they fill the types in themselves when they are still missing.
          FillInTypes();
       }
       #endregion
@@ -54,10 +55,14 @@ namespace GarlaNia.DataSources.Designer
       }
       protected override Type[] CreateNewItemTypes()
       {
+         if (fTypes == null)
+            FillInTypes();
          return fTypes;
       }
       protected override Type CreateCollectionItemType()
       {
+         if (fTypes == null)
+            FillInTypes();
          return fTypes[0];
       }
       protected override CollectionForm CreateCollectionForm()

@@ -105,7 +105,7 @@ namespace GarlaNia.DataSources.Designer
                                     // A SelectArgs parameter is stood for by the placeholder type,
                                     // which is the only parameter that matches it when overloads
                                     // are compared.
-                                    pData.SelectParameters.Add(new GarlaNia.DataSources.Designer.SelectArgsPlaceHolderParameter());
+                                    pData.SelectParameters.Add(new GarlaNia.DataSources.SelectArgsPlaceHolderParameter());
                                 }
                             }
                         }
@@ -197,7 +197,7 @@ namespace GarlaNia.DataSources.Designer
                                         if (miPLoop.ParameterType == typeof(SelectArgs))
                                         {
                                             // only a place holder parameter matches a SelectArgs parameter.
-                                            if (!(pcLoop is GarlaNia.DataSources.Designer.SelectArgsPlaceHolderParameter))
+                                            if (!(pcLoop is GarlaNia.DataSources.SelectArgsPlaceHolderParameter))
                                             {
                                                 match = false;
                                                 break;
