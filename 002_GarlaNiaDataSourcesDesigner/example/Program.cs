@@ -136,8 +136,9 @@ namespace ZooExample
       private static void Main()
       {
          // The library's attributes name the designer assembly with its version and the maker's
-         // PublicKeyToken, which this build cannot sign with. The IDE would load the designer from
-         // its own path; here the designer that is loaded answers for that name.
+         // PublicKeyToken, which this build cannot sign with. Mono loads the unsigned designer from
+         // beside the program by its name anyway; .NET Framework would refuse it, so the host
+         // answers for that name with the designer that is loaded.
          AppDomain.CurrentDomain.AssemblyResolve += delegate(object pSender, ResolveEventArgs pArgs)
          {
             Assembly oDesigner = typeof(ConfigurePEDSForm).Assembly;
