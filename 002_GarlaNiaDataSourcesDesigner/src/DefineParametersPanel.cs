@@ -35,7 +35,7 @@ namespace GarlaNia.DataSources.Designer
         /// <summary>
         /// One method parameter and the parameter that feeds it.
         /// </summary>
-        public class ParameterRow
+        private class ParameterRow
         {
             public ParameterInfo Info;
             /// <summary>The parameter as loaded; null when the collection had none at this position.</summary>
@@ -53,11 +53,6 @@ namespace GarlaNia.DataSources.Designer
         /// <summary>The rows that the list shows, that is all but the SelectArgs rows.</summary>
         private List<ParameterRow> fListedRows = new List<ParameterRow>();
         private ParameterRow fCurrentRow;
-
-        public List<ParameterRow> Rows
-        {
-            get { return fRows; }
-        }
 
         public override void LoadData(EntityDAODataSource pData)
         {
@@ -168,7 +163,7 @@ namespace GarlaNia.DataSources.Designer
         /// True when the source stores Value in its own property (not the DefaultValue of a Direct
         /// parameter).
         /// </summary>
-        public static bool NeedsValue(SmartParameterData pData)
+        private static bool NeedsValue(SmartParameterData pData)
         {
             string sValueName = pData.GetValuePropertyName();
             return !string.IsNullOrEmpty(sValueName) && sValueName != "DefaultValue";

@@ -50,7 +50,7 @@ namespace GarlaNia.DataSources.Designer
                 pCheckBox.Checked = false;
         }
 
-        public static bool HasMethod(Type pDAOType, DataObjectMethodType pMethodType)
+        private static bool HasMethod(Type pDAOType, DataObjectMethodType pMethodType)
         {
             foreach (MethodInfo mi in pDAOType.GetMethods())
             {

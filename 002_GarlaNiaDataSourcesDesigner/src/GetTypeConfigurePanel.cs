@@ -49,11 +49,6 @@ namespace GarlaNia.DataSources.Designer
             get { return fSelectedType; }
         }
 
-        public List<Type> EntityTypes
-        {
-            get { return fEntityTypes; }
-        }
-
         public override void LoadData(EntityDAODataSource pData)
         {
             // Only the names are copied. Matching them against real types waits until

@@ -178,14 +178,16 @@ namespace BackEnd.Tests.Designer
     }
 
     /// <summary>
-    /// POCODataSource's attributes name the designer's classes. Its POCOTypeName list keeps the
-    /// project's plain classes and drops entities, EntityDAOs, controls and data contexts.
+    /// The data sources' Designer attributes name the designer's classes. POCODataSource's
+    /// POCOTypeName list keeps the project's plain classes and drops entities, EntityDAOs,
+    /// controls and data contexts.
     /// </summary>
     [Fact]
     public void POCOTypeNameListHoldsOnlyThePlainClasses()
     {
-      DesignerAttribute lDesigner = (DesignerAttribute)TypeDescriptor.GetAttributes(typeof(POCODataSource))[typeof(DesignerAttribute)];
-      Assert.Equal(typeof(POCODataSourceDesigner), Type.GetType(lDesigner.DesignerTypeName));
+      Func<Type, Type> lDesignerOf = t => Type.GetType(((DesignerAttribute)TypeDescriptor.GetAttributes(t)[typeof(DesignerAttribute)]).DesignerTypeName);
+      Assert.Equal(typeof(EntityDAODataSourceDesigner), lDesignerOf(typeof(EntityDAODataSource)));
+      Assert.Equal(typeof(POCODataSourceDesigner), lDesignerOf(typeof(POCODataSource)));
       PropertyDescriptor lProperty = TypeDescriptor.GetProperties(typeof(POCODataSource))["POCOTypeName"];
       Assert.IsType<POCOTypeNameTypeConverter>(lProperty.Converter);
       ITypeDescriptorContext lContext = new DesignerContext(this);
