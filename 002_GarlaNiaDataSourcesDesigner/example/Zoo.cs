@@ -4,8 +4,8 @@ using GarlaNia.DataSources.DataContext;
 using GarlaNia.DataSources.EntityDAO;
 
 // The example's "web project": what a site that uses the library holds, two entities with their
-// EntityDAOs and two plain classes. The wizard lists the entities; the POCOTypeName list shows
-// the plain classes.
+// EntityDAOs, their DataContext and two plain classes. The wizard lists the entities and the
+// context; the POCOTypeName list shows the plain classes.
 namespace ZooExample
 {
    [EntityDAOType(typeof(AnimalDAO))]
@@ -36,6 +36,14 @@ namespace ZooExample
    public class KeeperDAO : ADOEntityDAO<Keeper>
    {
       public KeeperDAO(object pDataContext) : base(pDataContext) { }
+   }
+
+   /// <summary>
+   /// The DataContext that owns the zoo's entities.
+   /// </summary>
+   public class ZooDataContext : BaseDAOStyleDataContext
+   {
+      public ZooDataContext() : base(typeof(Animal), typeof(Keeper)) { }
    }
 
    /// <summary>
