@@ -339,6 +339,24 @@ namespace GarlaNia.DataSources {
 
       #endregion
 
+      #region View State
+      // The view's state (its POCOTypeName) travels with the control's across postbacks.
+      protected override void LoadViewState (object pSavedState) {
+         Pair vState = (Pair)pSavedState;
+         base.LoadViewState(vState.First);
+         ((IStateManager)this.GetView()).LoadViewState(vState.Second);
+      }
+
+      protected override object SaveViewState () {
+         return new Pair(base.SaveViewState(), this.fView == null ? null : ((IStateManager)this.fView).SaveViewState());
+      }
+
+      protected override void TrackViewState () {
+         base.TrackViewState();
+         if (this.fView != null) ((IStateManager)this.fView).TrackViewState();
+      }
+      #endregion
+
       #region Member Variables
       protected POCODataSourceView fView;
       protected ICollection fViewNames;

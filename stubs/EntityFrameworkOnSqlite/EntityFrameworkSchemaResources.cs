@@ -4,8 +4,13 @@
 // ObjectContext can load a model; Register hands the same resources over from the EntityFramework
 // package's EntityFramework.dll. It also loads System.Data.SQLite's native SQLite.Interop.dll
 // (x86-64 Linux only) so that its SQLite and the system's libsqlite3 (Mono.Data.Sqlite) can share
-// one process: each is bound to its own functions before Mono loads either one globally.
+// one process: each is bound to its own functions before Mono loads either one globally. And it
+// makes sure DbProviderFactories knows the "System.Data.SQLite" store provider: an application
+// names it in its config (<system.data>), but outside an ASP.NET host, once System.Web has been
+// used (a Page created), Mono reads config from its web configuration, which lacks it.
 using System;
+using System.Data;
+using System.Data.Common;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -35,6 +40,11 @@ namespace EntityFrameworkOnSqlite
         DlOpen (Path.Combine (lDirectory, "SQLite.Interop.dll"), cRtldNow | cRtldDeepBind);
         fResources = Assembly.LoadFrom (Path.Combine (lDirectory, "EntityFramework.dll"));
         AppDomain.CurrentDomain.ResourceResolve += OnResourceResolve;
+        if (DbProviderFactories.GetFactoryClasses ().Select ("InvariantName = 'System.Data.SQLite'").Length == 0)
+          {
+          DataTable lTable = (DataTable)typeof (DbProviderFactories).GetField ("_providerTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue (null);
+          lTable.Rows.Add ("SQLite Data Provider", ".NET Framework Data Provider for SQLite", "System.Data.SQLite", "System.Data.SQLite.SQLiteFactory, System.Data.SQLite");
+          }
         }
       }
 

@@ -99,6 +99,7 @@ namespace GarlaNia.DataSources.DynamicData.Providers
         (FromColumn as POCOEntityColumnProvider).ShouldRemove = true;
         return; // there is no association
         }
+      ToTable = lTableProvider;
       // Because Split always returns at least one element, this branch runs only when the array
       // was replaced after construction.
       if (OtherPropertyNamesWithKey.Length == 0)
