@@ -182,7 +182,6 @@ namespace GarlaNia.DataSources {
       // and the data source argument is not used here.
       var _Data = new SmartParameterData("") {
         Value = this.Value,
-        DefaultValue = this.DefaultValue,
         SourceForValue = this.SourceForValue
       };
       Parameter _P = _Data.GetParameter(null);

@@ -48,6 +48,7 @@ namespace GarlaNia.DataSources
     private ParameterCollection fWhereParametersFromUrlRouting;
     internal SelectArgsPlaceHolderParameter fSelectArgsPlaceHolderParameter;
     private MethodInfo fSelectArgsMethodInfo;
+    private bool fInBaseSelect;
 
     #endregion
 
@@ -1009,7 +1010,11 @@ namespace GarlaNia.DataSources
       pArguments.StartRowIndex = -1;
       pArguments.RetrieveTotalRowCount = false;
 
-      IEnumerable lResults = base.ExecuteSelect(pArguments);
+      // Mono's ObjectDataSourceView.ExecuteSelect adds the paging parameters when CanPage is true
+      // (.NET reads EnablePaging), so CanPage reads false during that call.
+      fInBaseSelect = true;
+      IEnumerable lResults;
+      try { lResults = base.ExecuteSelect(pArguments); } finally { fInBaseSelect = false; }
       // When the Select method doesn't take a SelectArgs parameter,
       // it cannot have paged the results, so we apply paging here.
       if (fSelectArgsPlaceHolderParameter == null)
@@ -1022,7 +1027,9 @@ namespace GarlaNia.DataSources
       // DataSourceView's ExecuteSelect which is our calling method
       // would raise an exception if StartRowIndex is non -1 and
       // RetreiveTotalCount is True. Waiting until assigning the 
-      // TotalCount ensures this doesn't happen.
+      // TotalCount ensures this doesn't happen. Mono's GridView reads the count only when
+      // RetrieveTotalRowCount is still set, so the request is given back.
+      pArguments.RetrieveTotalRowCount = lDataSourceSelectArgs.RetrieveTotalRowCount;
       if (lDataSourceSelectArgs.TotalRowCount > -1)
       {
         pArguments.TotalRowCount = lDataSourceSelectArgs.TotalRowCount;
@@ -1153,9 +1160,9 @@ namespace GarlaNia.DataSources
     }
 
     /// <summary>
-    /// Always return true;
+    /// True, except within the base class's ExecuteSelect.
     /// </summary>
-    public override bool CanPage { get { return true; } }
+    public override bool CanPage { get { return !fInBaseSelect; } }
 
     /// <summary>
     /// Implemented so we can release objects we created.

@@ -30,6 +30,11 @@ namespace GarlaNia.DataSources
     public void AssignSelectArgs(SelectArgs pSelectArgs)
     {
       fSelectArgs = pSelectArgs;
+      // Mono's Parameter.GetValue hands back its stored value while the new one Equals it (SelectArgs
+      // compare by value) and converts a value of Type Object through IConvertible, where .NET hands
+      // on the new value as is; so this one is stored and the Type is left empty.
+      ViewState["ParameterValue"] = pSelectArgs;
+      Type = TypeCode.Empty;
     }
 
     /// <summary>

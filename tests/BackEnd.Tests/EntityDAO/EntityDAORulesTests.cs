@@ -1,0 +1,82 @@
+using System;
+using System.Data;
+using System.Linq;
+using GarlaNia.DataSources.Attributes;
+using GarlaNia.DataSources.EntityDAO;
+using GarlaNia.DataSources.Example;
+using Xunit;
+using static BackEnd.Tests.EntityDAO.ExampleDomain;
+
+namespace BackEnd.Tests.EntityDAO
+  {
+  /// <summary>Updates with the original entity first, as its UpdateMethodRules ask.</summary>
+  [UpdateMethodRules (true)]
+  public class OriginalFirstProductDAO : ProductDAO
+    {
+    public static string Calls = "";
+
+    public OriginalFirstProductDAO (object pDataContext) : base (pDataContext) { }
+
+    public void Update (Product pOriginal, Product pChanged)
+      {
+      Calls += pOriginal.Name + " > " + pChanged.Name;
+      Update (pChanged);
+      }
+    }
+
+  /// <summary>An entity that names no EntityDAO.</summary>
+  [TableName ("Products")]
+  public class ProductWithoutDAO
+    {
+    [ColumnDbInfo (SqlDbType.Int, true, true, false)]
+    public int ProductID { get; set; }
+    }
+
+  /// <summary>The rules the page's jobs rest on.</summary>
+  public class EntityDAORulesTests
+    {
+    [Fact]
+    public void WhereClauseWritesPropertyTokensThatTheADOPathMakesColumns ()
+      {
+      Run (() => {
+        WhereClause lWhere = new WhereClause ("Category", "Tools", typeof (Product));
+        lWhere.And (new WhereClause ("Price < @Price", new WhereClause.DbParameterData ("Price", DbType.Decimal, TypeCode.Decimal, 0, 10m)));
+        Assert.Equal ("(({Category}=@Category)) AND (Price < @Price)", lWhere.Clause);
+        Assert.Equal ("@Category=Tools @Price=10", String.Join (" ", lWhere.Parameters.Select (p => p.Name + "=" + p.Value)));
+        Assert.Equal (new[] { "Screwdriver", "Wrench" }, new ProductDAO (new ExampleDataContext ()).SelectUsingWhereClause (lWhere).Select (p => p.Name).OrderBy (n => n));
+      });
+      }
+
+    [Fact]
+    public void SelectArgsMustFitTheSelectMethodsSelectArgsAttribute ()
+      {
+      Run (() => {
+        // SelectAll takes no where clause: the filter is refused, not dropped.
+        Exception lError = Assert.Throws<ArgumentException> (() => Select (Source ("category=Tools", s => s.SelectMethod = "SelectAll")));
+        Assert.Contains ("does not support the Where clause", lError.Message);
+        // It sorts and pages.
+        Assert.Equal ("Rug,Lamp of 12", Select (Source ("", s => s.SelectMethod = "SelectAll"), "Price DESC", 0, 2));
+      });
+      }
+
+    [Fact]
+    public void UpdateMethodRulesHandTheOriginalEntityFirst ()
+      {
+      Run (() => {
+        var lView = View (Source ("", s => s.EntityDAOType = typeof (OriginalFirstProductDAO)));
+        lView.Update (Values ("ProductID", "4"), Values ("Name", "Hand saw", "Category", "Tools", "Price", "18"), Values ("Name", "Saw", "Category", "Tools", "Price", "18"), Rethrow);
+        Assert.Equal ("Saw > Hand saw", OriginalFirstProductDAO.Calls);
+        Assert.Equal ("Hand saw", Sql ("SELECT Name FROM Products WHERE ProductID = 4"));
+      });
+      }
+
+    [Fact]
+    public void AMissingEntityTypeOrEntityDAOIsReported ()
+      {
+      Run (() => {
+        Assert.Contains ("EntityType property", Assert.Throws<ArgumentException> (() => Source ("", (Type)null)).Message);
+        Assert.Contains ("EntityDAOTypeAttribute", Assert.ThrowsAny<Exception> (() => Source ("", typeof (ProductWithoutDAO))).Message);
+      });
+      }
+    }
+  }
