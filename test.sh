@@ -6,9 +6,11 @@ cd "$(dirname "$0")"
 exec 9>"${TMPDIR:-/tmp}/backend-test.lock"
 flock 9
 dotnet build BackEnd.sln
-# The site's tests (tests/BackEnd.Tests/Site) run against the site as its start command serves it.
-trap 'bash 003_RanchBuddyWeb/stop.sh' EXIT
+# The site's tests (tests/BackEnd.Tests/Site) run against the site as its start command serves it,
+# and ExampleSiteTests (tests/BackEnd.Tests/EntityDAO) against the library's example.
+trap 'bash 003_RanchBuddyWeb/stop.sh; bash 001_GarlaNiaDataSources/example/stop.sh' EXIT
 bash 003_RanchBuddyWeb/start.sh 9>&-
+bash 001_GarlaNiaDataSources/example/start.sh 9>&-
 # The designer's tests (tests/BackEnd.Tests/Designer) open WinForms windows, which need an X
 # display: without one they run on Xvfb.
 if [ -n "${DISPLAY:-}" ]; then

@@ -2,7 +2,7 @@
 # Starts the EntityDAODataSource example on http://127.0.0.1:${PORT:-8081}/ : builds it if needed,
 # creates its SQLite database App_Data/Example.db from Example.sql if missing, then starts
 # fastcgi-mono-server4 and nginx in front. Runtime state (logs, pids, nginx.conf) goes in
-# run/example at the repo root. stop.sh stops it.
+# run/example at the repo root, with the URL in run/example/url. stop.sh stops it.
 set -euo pipefail
 cd "$(dirname "$0")"
 web=$PWD
@@ -41,6 +41,7 @@ http {
 }
 CONF
 nginx -c "$run/nginx.conf" -g "daemon on;"
+echo "http://127.0.0.1:$port/" >"$run/url"
 
 # The first request compiles the page; wait for it.
 for i in $(seq 1 120); do
