@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the RanchBuddy.Web site on http://127.0.0.1:${PORT:-8080}/ : builds it, creates its
-# SQLite database from App_Data/RanchBuddy.sql if missing, installs jQuery and jqModal (npm) into
+# SQLite database from App_Data/RanchBuddy.sql if missing or older, installs jQuery and jqModal (npm) into
 # src/Scripts, then starts the mail server (postfix's smtp-sink on 127.0.0.1:2525, as Web.config's
 # mailSettings say; each mail becomes a file in run/site/mail), fastcgi-mono-server4 and nginx in front.
 # Runtime state (mails, logs, pids, nginx.conf) goes in run/site at the repo root. stop.sh stops it all.
@@ -15,7 +15,8 @@ dotnet build -nologo -v q src/RanchBuddy.Web.csproj
 [ -f node_modules/jqmodal/jqModal.js ] || npm install --no-audit --no-fund
 mkdir -p src/Scripts
 cp node_modules/jquery/dist/jquery.min.js node_modules/jqmodal/jqModal.js node_modules/jqmodal/examples/jqModal.css src/Scripts/
-[ -f src/App_Data/RanchBuddy.db ] || sqlite3 src/App_Data/RanchBuddy.db < src/App_Data/RanchBuddy.sql
+# A database older than the .sql file is made anew (its accounts go).
+[ src/App_Data/RanchBuddy.db -nt src/App_Data/RanchBuddy.sql ] || { rm -f src/App_Data/RanchBuddy.db; sqlite3 src/App_Data/RanchBuddy.db < src/App_Data/RanchBuddy.sql; }
 
 # Run as root, smtp-sink and nginx's workers stay root, so that they reach a checkout that only root can.
 user=""

@@ -251,8 +251,6 @@ namespace RanchBuddy.Web.Controllers
 
                 Status status = new AccountService().SaveAccount(a);
 
-                EmailService.SendRegistrationEmail(a.Email, verificationKey);
-
                 if (status.StatusType == Status.StatusTypes.Error)
                 {
                     foreach (String message in status.GetMessages())
@@ -266,6 +264,7 @@ namespace RanchBuddy.Web.Controllers
                 }
                 else
                 {
+                    EmailService.SendRegistrationEmail(a.Email, verificationKey);
                     return RedirectToAction(c => c.RegisterSuccess());
                 }
             }
@@ -313,7 +312,7 @@ namespace RanchBuddy.Web.Controllers
         private bool IsLocalUrl(string url)
         {
             Uri absolute;
-            if (Uri.TryCreate(url, UriKind.Absolute, out absolute))
+            if (!url.StartsWith("/") && Uri.TryCreate(url, UriKind.Absolute, out absolute))
             {
                 return (absolute.Scheme == Uri.UriSchemeHttp || absolute.Scheme == Uri.UriSchemeHttps)
                     && Request.Url != null

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Net;
 using Xunit;
 
@@ -26,10 +28,11 @@ namespace BackEnd.Tests.Site
         /// GETs the path (relative to the site's root), or POSTs the form when one is given;
         /// redirects are not followed.
         /// </summary>
-        public static HttpWebResponse Send(string path, string form = null)
+        public static HttpWebResponse Send(string path, string form = null, CookieContainer cookies = null)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url + path);
             request.AllowAutoRedirect = false;
+            request.CookieContainer = cookies;
             if (form != null)
             {
                 request.Method = "POST";
@@ -50,13 +53,37 @@ namespace BackEnd.Tests.Site
         /// <summary>
         /// The page at the path, which must answer 200.
         /// </summary>
-        public static string Get(string path, string form = null)
+        public static string Get(string path, string form = null, CookieContainer cookies = null)
         {
-            using (HttpWebResponse response = Send(path, form))
+            using (HttpWebResponse response = Send(path, form, cookies))
             {
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 return new StreamReader(response.GetResponseStream()).ReadToEnd();
             }
+        }
+
+        /// <summary>
+        /// Where the site redirects the request to (it must answer 302).
+        /// </summary>
+        public static string Location(string path, string form = null, CookieContainer cookies = null)
+        {
+            using (HttpWebResponse response = Send(path, form, cookies))
+            {
+                Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+                return response.Headers["Location"];
+            }
+        }
+
+        /// <summary>
+        /// The first mail that the site sent holding the text, waited for up to five seconds.
+        /// </summary>
+        public static string Mail(string text)
+        {
+            string mail = null;
+            for (int i = 0; i < 50 && mail == null; i++, Thread.Sleep(100))
+                mail = Directory.GetFiles(Path.Combine(Run, "mail")).Select(File.ReadAllText).FirstOrDefault(m => m.Contains(text));
+            Assert.NotNull(mail);
+            return mail;
         }
     }
 }

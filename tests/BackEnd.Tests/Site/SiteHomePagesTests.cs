@@ -39,10 +39,7 @@ namespace BackEnd.Tests.Site
                 Assert.Equal(HttpStatusCode.Found, response.StatusCode);
                 Assert.Equal("/Home/ContactUsSuccess", response.Headers["Location"]);
             }
-            string mail = null;
-            for (int i = 0; i < 50 && mail == null; i++, Thread.Sleep(100))
-                mail = Directory.GetFiles(Path.Combine(SiteClient.Run, "mail")).Select(File.ReadAllText).FirstOrDefault(m => m.Contains(subject));
-            Assert.NotNull(mail);
+            string mail = SiteClient.Mail(subject);
             Assert.Contains("Reply-To: ann@example.com", mail);
             Assert.Contains("From: Ann Lee <ann@example.com>\nPhone: 555-0100\n\nHowdy", mail);
         }

@@ -40,5 +40,21 @@ namespace RanchBuddy.Core.DataAccess.Impl
             }
             return result;
         }
+
+        /// <summary>
+        /// Runs a statement whose values are the parameters @p0, @p1 ... and gives the number of rows
+        /// it changed.
+        /// </summary>
+        public static int Execute(string sql, params object[] values)
+        {
+            using (SqliteConnection connection = Open())
+            using (SqliteCommand command = connection.CreateCommand())
+            {
+                command.CommandText = sql;
+                for (int i = 0; i < values.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+                return command.ExecuteNonQuery();
+            }
+        }
     }
 }

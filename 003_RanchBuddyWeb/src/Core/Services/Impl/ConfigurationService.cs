@@ -15,5 +15,29 @@ namespace RanchBuddy.Core.Services.Impl
         {
             return ConfigurationManager.AppSettings["Root"];
         }
+
+        /// <summary>
+        /// The fewest characters a password may have (appSettings "MinimumPasswordLength").
+        /// </summary>
+        public static int GetMinimumPasswordLength()
+        {
+            return Convert.ToInt32(ConfigurationManager.AppSettings["MinimumPasswordLength"]);
+        }
+
+        /// <summary>
+        /// The most characters a password may have (appSettings "MaximumPasswordLength").
+        /// </summary>
+        public static int GetMaximumPasswordLength()
+        {
+            return Convert.ToInt32(ConfigurationManager.AppSettings["MaximumPasswordLength"]);
+        }
+
+        /// <summary>
+        /// The secret that passwords are encrypted with (appSettings "Salt").
+        /// </summary>
+        public static string Salt
+        {
+            get { return ConfigurationManager.AppSettings["Salt"]; }
+        }
     }
 }

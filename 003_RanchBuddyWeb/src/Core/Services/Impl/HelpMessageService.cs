@@ -16,5 +16,14 @@ namespace RanchBuddy.Core.Services.Impl
         {
             return new HelpMessageRepository().GetHelpMessageByID(helpMessageID);
         }
+
+        /// <summary>
+        /// The text of the help message with this ID, or null when there is none.
+        /// </summary>
+        public static string GetHelpMessageBodyByID(int helpMessageID)
+        {
+            HelpMessage message = GetHelpMessageByID(helpMessageID);
+            return message == null ? null : message.Body;
+        }
     }
 }

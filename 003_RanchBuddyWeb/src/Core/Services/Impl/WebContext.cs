@@ -28,6 +28,16 @@ namespace RanchBuddy.Core.Services.Impl
             set { Set("Account", value); }
         }
 
+        /// <summary>
+        /// The text of the last captcha image that CaptchaImageHandler drew for the visitor, or ""
+        /// when it drew none, which no typed text matches.
+        /// </summary>
+        public string CaptchaImageText
+        {
+            get { return (string)Get("CaptchaImageText") ?? String.Empty; }
+            set { Set("CaptchaImageText", value); }
+        }
+
         private static object Get(string key)
         {
             return HttpContext.Current.Session[key];
