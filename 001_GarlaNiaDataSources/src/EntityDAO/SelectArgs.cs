@@ -534,7 +534,8 @@ namespace GarlaNia.DataSources.EntityDAO {
     public IQueryable ApplyWhereClause(IQueryable pQuery) {
       if (HasWhereClause) {
         // Remap each DbParameter name to something Dynamic Linq knows. It uses "@0, @1, @2..."
-        String _Where = this.WhereClause.Clause;
+        // Property tokens such as "{Name}" (ADOEntityDAO makes them columns) are the property itself here.
+        String _Where = System.Text.RegularExpressions.Regex.Replace(this.WhereClause.Clause, @"\{(\w+)\}", "$1");
         object[] _Params = new object[this.WhereClause.Parameters.Count];
         for (int _i = 0; _i < this.WhereClause.Parameters.Count; _i++) {
           WhereClause.DbParameterData _P = this.WhereClause.Parameters[_i];

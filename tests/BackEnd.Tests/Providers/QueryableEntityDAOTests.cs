@@ -21,6 +21,8 @@ namespace BackEnd.Tests.Providers
       Assert.Equal (new[] { "Ann", "Bo", "Cy" }, fDAO.Select (lArgs).Select (p => p.Name));
       lArgs = new SelectArgs { SortExpression = "Number DESC", StartRowIndex = 0, MaximumRows = 1 };
       Assert.Equal ("Cy", fDAO.Select (lArgs).Single ().Name);
+      // A clause built on a property name writes the property as a token, "({Name}=@Name)".
+      Assert.Equal (new[] { "Cy" }, fDAO.SelectUsingWhereClause (new WhereClause ("Name", "Cy", typeof (Player))).Select (p => p.Name));
       }
 
     private static WhereClause.DbParameterData Parameter (string pName, int pValue)
