@@ -71,8 +71,10 @@ namespace BackEnd.Tests.Site
                 members[i] = prefix + i;
                 AccountController controller = NewVisitor();
                 new CaptchaImageHandler().ProcessRequest(HttpContext.Current);
+                string captcha = new WebContext().CaptchaImageText;
+                Assert.Equal(5, captcha.Length);
                 object result = controller.Register("Ann", "Lee", "12345", "", "", "", members[i], members[i] + "@example.com", Password, Password,
-                    "Horse?", "Dobbin", "1", "terms", "true", new WebContext().CaptchaImageText, "1990-05-01", "");
+                    "Horse?", "Dobbin", "1", "terms", "true", captcha, "1990-05-01", "");
                 AppDomain.CurrentDomain.SetData("registered", ((RedirectToRouteResult)result).RouteValues["action"]);
             }
             AccountController again = NewVisitor();
