@@ -154,9 +154,7 @@ namespace GarlaNia.DataSources.Descriptors
       // A length of zero means unknown; only then is StringLengthAttribute consulted.
       if (fMaxLength == 0)
       { // see if it was defined by StringLengthAttribute
-        // This looks up by column name, while GetCustomAttribute<T>() uses the property name; the
-        // two differ when a column is renamed.
-        StringLengthAttribute lAttribute = Owner.GetCustomAttribute<StringLengthAttribute>(fColumnName);
+        StringLengthAttribute lAttribute = Owner.GetCustomAttribute<StringLengthAttribute>(pPropertyInfo.Name);
         if (lAttribute != null)
           fMaxLength = lAttribute.MaximumLength;
       }

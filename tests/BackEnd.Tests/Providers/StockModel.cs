@@ -19,8 +19,8 @@ namespace BackEnd.Tests.Providers
       {
       File.Delete (ConnectionString.Substring ("Data Source=".Length));
       using (var lContext = new StockDataContext ())
-        lContext.ExecuteCommand ("CREATE TABLE Parts (Id integer PRIMARY KEY AUTOINCREMENT, Name nvarchar(20) NOT NULL, Stock int);" +
-          "INSERT INTO Parts (Name, Stock) VALUES ('Nut', 5), ('Bolt', NULL), ('Gear', 2)");
+        lContext.ExecuteCommand ("CREATE TABLE Parts (Id integer PRIMARY KEY AUTOINCREMENT, Name nvarchar(20) NOT NULL, Qty int);" +
+          "INSERT INTO Parts (Name, Qty) VALUES ('Nut', 5), ('Bolt', NULL), ('Gear', 2)");
       }
     }
 
@@ -32,7 +32,7 @@ namespace BackEnd.Tests.Providers
     public int Id { get; set; }
     [Column (DbType = "NVarChar(20) NOT NULL", CanBeNull = false)]
     public string Name { get; set; }
-    [Column (DbType = "Int")]
+    [Column (Name = "Qty", DbType = "Int")]
     public int? Stock { get; set; }
     }
 
