@@ -159,6 +159,7 @@ namespace BackEnd.Tests.Site
         {
             Assert.Equal("/Account/LogOn?returnUrl=%2FAccount%2FEditAccount", SiteClient.Location("Account/EditAccount"));
             Assert.Equal("/Account/LogOn?returnUrl=%2FAccount%2FEditAccount", SiteClient.Location("Account/EditAccount", "FirstName=Eve"));
+            Assert.Contains("<input id=\"returnUrl\" name=\"returnUrl\" type=\"hidden\" value=\"/Account/EditAccount\" />", SiteClient.Get("Account/LogOn?returnUrl=%2FAccount%2FEditAccount"));
             string member = Members.Value[2];
             CookieContainer cookies = LogOn(member);
             Assert.Contains("<input id=\"FirstName\" name=\"FirstName\" type=\"text\" value=\"Ann\" />", SiteClient.Get("Account/EditAccount", null, cookies));
