@@ -105,7 +105,9 @@ namespace GarlaNia.DataSources.EntityCache {
       /// <returns>null if it can't process the query from the cache.</returns>
       public override CachedQuery<TEntity, TEntityDAO> GetFromQueriesCache(object pCachedQueryKey, SelectArgs pSelectArgs) {
          string vCachedQueryKey = (string)pCachedQueryKey;
-         return HttpRuntime.Cache.Get(vCachedQueryKey) as CachedQuery<TEntity, TEntityDAO>;
+         CachedQuery<TEntity, TEntityDAO> vCachedQuery = HttpRuntime.Cache.Get(vCachedQueryKey) as CachedQuery<TEntity, TEntityDAO>;
+         if (vCachedQuery != null) pSelectArgs.TotalRowCount = vCachedQuery.SelectArgs.TotalRowCount;
+         return vCachedQuery;
       }
      
 

@@ -119,6 +119,7 @@ namespace GarlaNia.DataSources.EntityCache {
          // The direct cast throws if a different type is stored under this key.
          CachedQuery<TEntity, TEntityDAO> vCachedQuery = (CachedQuery<TEntity, TEntityDAO>)EntityCache.Get((string)pCachedQueryKey);
          if (vCachedQuery == null) return null;
+         pSelectArgs.TotalRowCount = vCachedQuery.SelectArgs.TotalRowCount;
          return vCachedQuery;
       }
       /// <summary>

@@ -53,7 +53,11 @@ namespace GarlaNia.DataSources.EntityCache
 			// The lookup and the store must build the key the same way, or cached results will
 			// never be found again.
 			object lQuery = GenerateCachedQueryKey(pSelectArgs);
-			return GetFromCache(lQuery);
+			IEnumerable<TEntity> lEntities = GetFromCache(lQuery);
+			Snapshot lSnapshot = lEntities as Snapshot;
+			if (lSnapshot != null)
+				pSelectArgs.TotalRowCount = lSnapshot.TotalRowCount;
+			return lEntities;
 		}
 
 		/// <summary>
@@ -64,7 +68,16 @@ namespace GarlaNia.DataSources.EntityCache
 			// The key is rebuilt from the same arguments here. Select arguments changed between
 			// the lookup and the store would file the results under a different key.
 			object lQuery = GenerateCachedQueryKey(pSelectArgs);
-			return AddToCache(pEntityListToCache, lQuery, pSelectArgs);
+			return AddToCache(new Snapshot(pEntityListToCache) { TotalRowCount = pSelectArgs.TotalRowCount }, lQuery, pSelectArgs);
+		}
+
+		/// <summary>
+		/// The list stored for a query, with the TotalRowCount of its SelectArgs.
+		/// </summary>
+		protected class Snapshot : List<TEntity>
+		{
+			public Snapshot(IEnumerable<TEntity> pEntities) : base(pEntities) { }
+			public int TotalRowCount { get; set; }
 		}
 
 		public override void InsertedEntity(TEntity pEntity)

@@ -621,7 +621,7 @@ namespace GarlaNia.DataSources.EntityDAO {
         // A parameter already attached is not added again, so its column is also left out of the
         // dictionary and the returned WhereClause.
         if (!lColumnParameter.DbParameterAttached) {
-          lAndAttribs.Add (lColumnParameter.ColumnName, lColumnParameter.ColumnValue);
+          lAndAttribs.Add (lColumnParameter.ColumnDescriptor.PropertyInfo.Name, lColumnParameter.ColumnValue);
           lColumnParameter.DbParameterAttached = true;
         }
       }

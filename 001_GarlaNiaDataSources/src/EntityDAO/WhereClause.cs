@@ -275,8 +275,11 @@ namespace GarlaNia.DataSources.EntityDAO
         throw new ArgumentException("The number of ColumnDescriptors must match the number of values.");
       fNeedsValues = false;
       StringBuilder whereClause = new StringBuilder();
-      for (int i = 0; i < pColumnDescriptors.Count; i++)
+      for (int i = 0; i < pColumnDescriptors.Count; i++) {
+        if (i > 0)
+          whereClause.Append(" AND ");
         this.AddColumnEqualsClause(pColumnDescriptors[i], pValues[i], null, whereClause);
+      }
       this.Clause = whereClause.ToString();
     }
 
@@ -490,8 +493,7 @@ namespace GarlaNia.DataSources.EntityDAO
 
       if (vClauseBuilder != null)
       {
-        // e.g. property "Id" with value 5 appends "({Id}=@Id)" and adds parameter "@Id" = 5. Here
-        // the property name is wrapped in braces; the ColumnDescriptor overload writes it bare.
+        // e.g. property "Id" with value 5 appends "({Id}=@Id)" and adds parameter "@Id" = 5.
         vClauseBuilder.Append("({");
         vClauseBuilder.Append(pPropertyName);
         vClauseBuilder.Append("}=");
@@ -505,7 +507,7 @@ namespace GarlaNia.DataSources.EntityDAO
     public void AddColumnEqualsClause(ColumnDescriptor pColumnDescriptor, object pValue, string pParameterNameToken, StringBuilder pClauseBuilder)
     {
       string propName = pColumnDescriptor.PropertyInfo.Name;
-      // e.g. property "ParentId" with token "Id" appends "(ParentId=@Id)" and adds "@Id".
+      // e.g. property "ParentId" with token "Id" appends "({ParentId}=@Id)" and adds "@Id".
       if (string.IsNullOrEmpty(pParameterNameToken))
         pParameterNameToken = propName;
       if (! pParameterNameToken.StartsWith("@"))
@@ -514,9 +516,9 @@ namespace GarlaNia.DataSources.EntityDAO
       fParameters.Add(
         new DbParameterData(pParameterNameToken, pColumnDescriptor.GetActualDbType(), 
           TypeCode.String, pColumnDescriptor.MaxLength, pValue));
-      pClauseBuilder.Append("(");
+      pClauseBuilder.Append("({");
       pClauseBuilder.Append(propName);
-      pClauseBuilder.Append("=");
+      pClauseBuilder.Append("}=");
       pClauseBuilder.Append(pParameterNameToken);
       pClauseBuilder.Append(")");
     }

@@ -2,8 +2,10 @@ using System;
 using System.Data;
 using System.Linq;
 using GarlaNia.DataSources.Attributes;
+using GarlaNia.DataSources.DataContext;
 using GarlaNia.DataSources.EntityDAO;
 using GarlaNia.DataSources.Example;
+using SqlServerOnSqlite;
 using Xunit;
 using static BackEnd.Tests.EntityDAO.ExampleDomain;
 
@@ -32,6 +34,43 @@ namespace BackEnd.Tests.EntityDAO
     public int ProductID { get; set; }
     }
 
+  /// <summary>A row of the Stalls table that the key tests make: a two-column key.</summary>
+  [EntityDAOType (typeof (StallDAO)), TableName ("Stalls")]
+  public class Stall
+    {
+    [ColumnDbInfo (SqlDbType.NVarChar, 10, true, false, false)]
+    public string Barn { get; set; }
+    [ColumnDbInfo (SqlDbType.Int, true, false, false)]
+    public int StallNo { get; set; }
+    [ColumnDbInfo (SqlDbType.NVarChar, 20)]
+    public string Horse { get; set; }
+    }
+
+  public class StallDAO : SqliteADOEntityDAO<Stall>
+    {
+    public StallDAO (object pDataContext) : base (pDataContext) { }
+    }
+
+  /// <summary>A row of the Horses table, whose every column is named apart from its property.</summary>
+  [EntityDAOType (typeof (HorseDAO)), TableName ("Horses")]
+  public class Horse
+    {
+    [ColumnDbInfo ("horse_id", SqlDbType.Int, true, false, false)]
+    public int Id { get; set; }
+    [ColumnDbInfo ("horse_name", SqlDbType.NVarChar, 20)]
+    public string Name { get; set; }
+    }
+
+  public class HorseDAO : SqliteADOEntityDAO<Horse>
+    {
+    public HorseDAO (object pDataContext) : base (pDataContext) { }
+    }
+
+  public class StableDataContext : ADODataContext
+    {
+    public StableDataContext () : base ("Example", typeof (Stall), typeof (Horse)) { }
+    }
+
   /// <summary>The rules the page's jobs rest on.</summary>
   public class EntityDAORulesTests
     {
@@ -44,6 +83,36 @@ namespace BackEnd.Tests.EntityDAO
         Assert.Equal ("(({Category}=@Category)) AND (Price < @Price)", lWhere.Clause);
         Assert.Equal ("@Category=Tools @Price=10", String.Join (" ", lWhere.Parameters.Select (p => p.Name + "=" + p.Value)));
         Assert.Equal (new[] { "Screwdriver", "Wrench" }, new ProductDAO (new ExampleDataContext ()).SelectUsingWhereClause (lWhere).Select (p => p.Name).OrderBy (n => n));
+      });
+      }
+
+    private static ADODataContext Stable ()
+      {
+      Sql ("CREATE TABLE Stalls (Barn NVARCHAR(10), StallNo INT, Horse NVARCHAR(20), PRIMARY KEY (Barn, StallNo));"
+        + "INSERT INTO Stalls VALUES ('North', 1, 'Dobbin'), ('North', 2, 'Bess'), ('South', 2, 'Trigger');"
+        + "CREATE TABLE Horses (horse_id INTEGER PRIMARY KEY, horse_name NVARCHAR(20));"
+        + "INSERT INTO Horses VALUES (6, 'Dobbin'), (7, 'Bess');");
+      return new StableDataContext ();
+      }
+
+    [Fact]
+    public void GetOneMatchesEveryColumnOfACompositeKey ()
+      {
+      Run (() => Assert.Equal ("Bess", new StallDAO (Stable ()).GetOne ("North", 2).Horse));
+      }
+
+    [Fact]
+    public void SelectOneFindsAKeyColumnNamedApartFromItsProperty ()
+      {
+      Run (() => Assert.Equal ("Bess", new HorseDAO (Stable ()).SelectOne (7, null).Single ().Name));
+      }
+
+    [Fact]
+    public void TheWhereClauseForAnEntitysKeysFindsRenamedColumns ()
+      {
+      Run (() => {
+        HorseDAO lDAO = new HorseDAO (Stable ());
+        Assert.Equal ("Dobbin", lDAO.SelectUsingWhereClause (lDAO.GetWhereClauseForPrimaryKeys (new Horse { Id = 6 })).Single ().Name);
       });
       }
 

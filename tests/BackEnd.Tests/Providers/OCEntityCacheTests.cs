@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using GarlaNia.DataSources.EntityCache;
 using GarlaNia.DataSources.EntityDAO;
@@ -5,6 +6,27 @@ using Xunit;
 
 namespace BackEnd.Tests.Providers
   {
+  // The two abstract shared caches as a user subclasses them, keeping entries for a minute.
+  public class MinuteCachingSharedEntitiesCache<TEntity, TEntityDAO> : CachingSharedEntitiesCache<TEntity, TEntityDAO>
+    where TEntity : class, new() where TEntityDAO : BaseEntityDAO<TEntity>
+    {
+    public MinuteCachingSharedEntitiesCache (BaseEntityDAO<TEntity> pEntityDAO) : base (pEntityDAO) { MaxEntryAge = 60000; }
+    }
+
+  public class MinuteAspNetCacheSharedEntitiesCache<TEntity, TEntityDAO> : AspNetCacheSharedEntitiesCache<TEntity, TEntityDAO>
+    where TEntity : class, new() where TEntityDAO : BaseEntityDAO<TEntity>
+    {
+    public MinuteAspNetCacheSharedEntitiesCache (BaseEntityDAO<TEntity> pEntityDAO) : base (pEntityDAO) { MaxEntryAge = 60000; }
+    }
+
+  /// <summary>PlayerDAO with the entity cache it is given.</summary>
+  public class CachePlayerDAO : PlayerDAO
+    {
+    private readonly Type fCacheType;
+    public CachePlayerDAO (Type pCacheType) : base (new TeamDataContext ()) { fCacheType = pCacheType; }
+    protected override IEntityCache<Player> CreateDefaultEntityCache () { return CreateEntityCache (fCacheType); }
+    }
+
   [Collection ("Providers")]
   public class OCEntityCacheTests
     {
@@ -39,6 +61,26 @@ namespace BackEnd.Tests.Providers
       var lDAO = new SnapshotPlayerDAO (new TeamDataContext ());
       Assert.IsType<MemorySnapshotEntityCache<Player, SnapshotPlayerDAO>> (lDAO.GetEntityCache ());
       CachesUntilTheDAOWrites (lDAO, 3);
+      }
+
+    // Rows 0-1 of a team of 4: a row added behind the DAO's back shows the second select is a hit.
+    [Fact]
+    public void APagedSelectFromTheCacheKeepsItsTotalRowCount ()
+      {
+      int lTeamId = 10;
+      foreach (Type lCacheType in new[] { typeof (MemorySnapshotEntityCache<,>), typeof (MinuteCachingSharedEntitiesCache<,>), typeof (MinuteAspNetCacheSharedEntitiesCache<,>) })
+        {
+        lTeamId++;
+        for (int i = 0; i < 4; i++) TeamDataContext.Players.Add (new Player { Id = lTeamId * 10 + i, Name = "P" + i, TeamId = lTeamId });
+        var lDAO = new CachePlayerDAO (lCacheType);
+        for (int lSelect = 0; lSelect < 2; lSelect++)
+          {
+          var lArgs = new SelectArgs (new WhereClause ("TeamId = @Team", new WhereClause.DbParameterData ("@Team", System.Data.DbType.Int32, TypeCode.Int32, 0, lTeamId))) { StartRowIndex = 0, MaximumRows = 2 };
+          Assert.Equal (new[] { "P0", "P1" }, lDAO.Select (lArgs).Select (p => p.Name));
+          Assert.Equal (4, lArgs.TotalRowCount);
+          TeamDataContext.Players.Add (new Player { Id = lTeamId * 10 + 4 + lSelect, Name = "Late", TeamId = lTeamId });
+          }
+        }
       }
     }
   }
