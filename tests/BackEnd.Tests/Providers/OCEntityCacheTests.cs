@@ -30,10 +30,14 @@ namespace BackEnd.Tests.Providers
   [Collection ("Providers")]
   public class OCEntityCacheTests
     {
+    private static WhereClause OfTeam (int pTeamId)
+      {
+      return new WhereClause ("TeamId = @Team", new WhereClause.DbParameterData ("@Team", System.Data.DbType.Int32, TypeCode.Int32, 0, pTeamId));
+      }
+
     private static string[] Names (PlayerDAO pDAO, int pTeamId)
       {
-      var lWhere = new WhereClause ("TeamId = @Team", new WhereClause.DbParameterData ("@Team", System.Data.DbType.Int32, System.TypeCode.Int32, 0, pTeamId));
-      return pDAO.Select (new SelectArgs (lWhere)).Select (p => p.Name).ToArray ();
+      return pDAO.Select (new SelectArgs (OfTeam (pTeamId))).Select (p => p.Name).ToArray ();
       }
 
     // A row written behind the DAO's back stays unseen until the DAO itself writes.
@@ -75,7 +79,7 @@ namespace BackEnd.Tests.Providers
         var lDAO = new CachePlayerDAO (lCacheType);
         for (int lSelect = 0; lSelect < 2; lSelect++)
           {
-          var lArgs = new SelectArgs (new WhereClause ("TeamId = @Team", new WhereClause.DbParameterData ("@Team", System.Data.DbType.Int32, TypeCode.Int32, 0, lTeamId))) { StartRowIndex = 0, MaximumRows = 2 };
+          var lArgs = new SelectArgs (OfTeam (lTeamId)) { StartRowIndex = 0, MaximumRows = 2 };
           Assert.Equal (new[] { "P0", "P1" }, lDAO.Select (lArgs).Select (p => p.Name));
           Assert.Equal (4, lArgs.TotalRowCount);
           TeamDataContext.Players.Add (new Player { Id = lTeamId * 10 + 4 + lSelect, Name = "Late", TeamId = lTeamId });
