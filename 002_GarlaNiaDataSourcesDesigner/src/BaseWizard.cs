@@ -122,7 +122,7 @@ namespace GarlaNia.DataSources.Designer
                  * This function will deactivate the Next button if not applicable.
                  * */
                 TryNextPanel();
-                // The resize handler sizes every panel to the holder's bounds, so it must run once
+                // The resize handler sizes every panel to the holder's client area, so it must run once
                 // the panels have been added.
                 WizardPanelHolder_Resize(this, EventArgs.Empty);
             
@@ -131,7 +131,7 @@ namespace GarlaNia.DataSources.Designer
         private void WizardPanelHolder_Resize(object sender, EventArgs e)
         {
             foreach (BaseWizardPanel<TData> bwp in fPanels)
-                bwp.Bounds = WizardPanelHolder.Bounds;
+                bwp.Bounds = WizardPanelHolder.ClientRectangle;
         }
 
         /// <summary>

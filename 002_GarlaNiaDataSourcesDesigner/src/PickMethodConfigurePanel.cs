@@ -379,7 +379,9 @@ namespace GarlaNia.DataSources.Designer
 
         public override bool IsValid()
         {
-            return !string.IsNullOrEmpty(MethodName);
+            // A stored name that no listed method has selects nothing, and SaveData needs the
+            // method, so the user must pick one from the list.
+            return !string.IsNullOrEmpty(MethodName) && fSelectedMethodInfo != null;
 
         }
     }

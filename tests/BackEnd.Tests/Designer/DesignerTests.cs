@@ -158,6 +158,24 @@ namespace BackEnd.Tests.Designer
     }
 
     /// <summary>
+    /// A saved select method that the DAO no longer has selects nothing: Finish is refused until
+    /// one is picked from the list.
+    /// </summary>
+    [Fact]
+    public void AStaleSelectMethodMustBePickedAgain()
+    {
+      EntityDAODataSource lSource = new EntityDAODataSource { EntityTypeName = typeof(DesignerHorse).FullName, SelectMethod = "Gone" };
+      RunWizard(lSource, false, w => {
+        Find<Button>(w, "NextBtn").PerformClick();
+        Find<Button>(w, "FinishBtn").PerformClick();
+        Assert.True(w.Visible);
+        Find<ListBox>(w, "MethodsListBox").SelectedItem = "Select(SelectArgs)";
+        Find<Button>(w, "FinishBtn").PerformClick();
+      });
+      Assert.Equal("Select", lSource.SelectMethod);
+    }
+
+    /// <summary>
     /// The editor named by SelectParameters' EditorAttribute offers the parameter classes that
     /// SmartParameterData knows, plain Parameter first, and lists each as Name=Source("Value").
     /// </summary>
