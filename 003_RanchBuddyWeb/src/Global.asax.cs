@@ -18,17 +18,18 @@ namespace RanchBuddy.Web
         {
             routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
 
+            // Company comes first, for its URLs have the Default route's shape too.
+            routes.MapRoute(
+                "Company",
+                "{controller}/{action}/{companyName}",
+                new { controller = "Company", action = "Index", id = "" },  // Parameter defaults
+                new { controller = "Company" }
+            );
+
             routes.MapRoute(
                 "Default",                                              // Route name
                 "{controller}/{action}/{id}",                           // URL with parameters
                 new { controller = "Home", action = "Index", id = "" }  // Parameter defaults
-            );
-
-            routes.MapRoute(
-                "Company",
-                "{controller}/{action}/{companyName}",
-                new { controller = "Company", action = "Index", id = "" }  // Parameter defaults
-
             );
 
         }

@@ -95,7 +95,7 @@ namespace RanchBuddy.Web.Controllers
         {
             Account a = new WebContext().Account;
 
-            UpdateModel(a);
+            UpdateModel(a, new[] { "FirstName", "LastName", "Email", "Zipcode", "HomePhone", "WorkPhone", "CellPhone", "Birthdate", "Website", "SecretQuestion", "SecretAnswer" });
 
             AccountRepository ar = new AccountRepository();
             ar.SaveAccount(a);
@@ -145,10 +145,14 @@ namespace RanchBuddy.Web.Controllers
 
         public ActionResult VerifyEmailAccount(string ID)
         {
-            bool b = new AccountRepository().KeyExists(new Guid(ID));
+            Guid key;
+            bool b = Guid.TryParse(ID, out key) && new AccountRepository().KeyExists(key);
 
             if (b)
+            {
+                new AccountRepository().VerifyEmail(key);
                 return RedirectToAction(c => c.VerifyEmailAccountSuccess());
+            }
             else
                 return RedirectToAction(c => c.VerifyEmailAccountFailed());
         }
@@ -219,11 +223,15 @@ namespace RanchBuddy.Web.Controllers
             if (password != confirmPassword)
                 ModelState.AddModelError("password", HelpMessageService.GetHelpMessageBodyByID(14));
 
-            if (password.Length < ConfigurationService.GetMinimumPasswordLength() || password.Length > ConfigurationService.GetMaximumPasswordLength())
+            if (String.IsNullOrEmpty(password) || password.Length < ConfigurationService.GetMinimumPasswordLength() || password.Length > ConfigurationService.GetMaximumPasswordLength())
                 ModelState.AddModelError("password", HelpMessageService.GetHelpMessageBodyByID(3));
 
-            if (ValidationService.ValidatePasswordComplexity(password))
+            if (!ValidationService.ValidatePasswordComplexity(password))
                 ModelState.AddModelError("password", HelpMessageService.GetHelpMessageBodyByID(4));
+
+            DateTime birth;
+            if (!String.IsNullOrEmpty(birthDate) && !DateTime.TryParse(birthDate, out birth))
+                ModelState.AddModelError("birthDate", "Your birth date is not a date.");
 
             if (ModelState.IsValid)
             {

@@ -9,6 +9,7 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
 using System.Web.SessionState;
+using Mono.Data.Sqlite;
 using RanchBuddy.Core.Services.Impl;
 using RanchBuddy.Web.Controllers;
 using Xunit;
@@ -109,8 +110,23 @@ namespace BackEnd.Tests.Site
             string member = Members.Value[0];
             string mail = SiteClient.Mail("To: " + member + "@example.com");
             string link = Regex.Match(mail, SiteClient.Url + "(Account/VerifyEmailAccount/[0-9a-f-]+)").Groups[1].Value;
+            Assert.False(EmailVerified(member));
             Assert.Equal("/Account/VerifyEmailAccountSuccess", SiteClient.Location(link));
+            Assert.True(EmailVerified(member));
             LogOn(member);
+        }
+
+        private static bool EmailVerified(string member)
+        {
+            string db = Path.Combine(Path.GetDirectoryName(SiteClient.Run), "..", "003_RanchBuddyWeb", "src", "App_Data", "RanchBuddy.db");
+            using (SqliteConnection connection = new SqliteConnection("Data Source=" + db))
+            using (SqliteCommand command = connection.CreateCommand())
+            {
+                connection.Open();
+                command.CommandText = "SELECT EmailVerified FROM Accounts WHERE Username = @p0";
+                command.Parameters.AddWithValue("@p0", member);
+                return Convert.ToBoolean(command.ExecuteScalar());
+            }
         }
 
         [Fact]
@@ -127,6 +143,7 @@ namespace BackEnd.Tests.Site
                 "Your password must mix letters with digits or symbols.", "The text you typed does not match the picture." })
                 Assert.Contains("<li>" + message + "</li>", page);
             Assert.Contains("value=\"Ann\"", page);
+            Assert.Contains("<li>Your password is too short or too long.</li>", SiteClient.Get("Account/Register", "firstName=Ann&captcha=AAAAA&termID=1", cookies));
         }
 
         [Fact]
@@ -163,7 +180,7 @@ namespace BackEnd.Tests.Site
             string member = Members.Value[2];
             CookieContainer cookies = LogOn(member);
             Assert.Contains("<input id=\"FirstName\" name=\"FirstName\" type=\"text\" value=\"Ann\" />", SiteClient.Get("Account/EditAccount", null, cookies));
-            SiteClient.Get("Account/EditAccount", "FirstName=Annie&Zipcode=54321", cookies);
+            SiteClient.Get("Account/EditAccount", "FirstName=Annie&Zipcode=54321&Username=" + member + "x&Password=taken1", cookies);
             string page = SiteClient.Get("Account/EditAccount", null, LogOn(member));
             Assert.Contains("<input id=\"FirstName\" name=\"FirstName\" type=\"text\" value=\"Annie\" />", page);
             Assert.Contains("<input id=\"Zipcode\" name=\"Zipcode\" type=\"text\" value=\"54321\" />", page);
@@ -195,9 +212,9 @@ namespace BackEnd.Tests.Site
         public void PasswordsNeedLettersWithOtherCharactersAndComeBackOpen()
         {
             foreach (string weak in new[] { "horsehorse", "12345678", "!!!!!!" })
-                Assert.True(ValidationService.ValidatePasswordComplexity(weak));
+                Assert.False(ValidationService.ValidatePasswordComplexity(weak));
             foreach (string strong in new[] { "horse42", "horse!", "9lives" })
-                Assert.False(ValidationService.ValidatePasswordComplexity(strong));
+                Assert.True(ValidationService.ValidatePasswordComplexity(strong));
             string secret = Cryptography.Encrypt("horse42", "salt of the site");
             Assert.DoesNotContain("horse42", secret);
             Assert.Equal("horse42", Cryptography.Decrypt(secret, "salt of the site"));

@@ -3,10 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
+using System.Web.Routing;
 using System.Web.SessionState;
 using RanchBuddy.Core.Domain;
 using RanchBuddy.Core.Providers.Impl.MvcSitemapProvider;
 using RanchBuddy.Core.Services.Impl;
+using RanchBuddy.Web;
 using RanchBuddy.Web.Services;
 using Xunit;
 
@@ -32,6 +34,30 @@ namespace BackEnd.Tests.Site
             Assert.Equal(new[] { "Member Agreement", "Privacy Policy" }, Menu(page, "secondarynav"));
             Assert.Equal(new[] { "About", "Contact Us", "Member Agreement", "Privacy Policy" }, Menu(page, "footernav"));
             Assert.Contains("<a class=\"primarynavlink\" href=\"/Home/PrivacyPolicy\">", page);
+        }
+
+        [Fact]
+        public void CompanyUrlsTakeTheCompanyRouteAndOthersTheDefault()
+        {
+            RouteCollection routes = new RouteCollection();
+            MvcApplication.RegisterRoutes(routes);
+            Assert.Equal("Acme", routes.GetRouteData(new PathContext("~/Company/Index/Acme")).Values["companyName"]);
+            Assert.Equal("Account VerifyEmailAccount key", string.Join(" ", routes.GetRouteData(new PathContext("~/Account/VerifyEmailAccount/key")).Values.Values));
+        }
+
+        private class PathContext : HttpContextBase
+        {
+            private readonly HttpRequestBase request;
+            public PathContext(string path) { request = new PathRequest(path); }
+            public override HttpRequestBase Request { get { return request; } }
+        }
+
+        private class PathRequest : HttpRequestBase
+        {
+            private readonly string path;
+            public PathRequest(string path) { this.path = path; }
+            public override string AppRelativeCurrentExecutionFilePath { get { return path; } }
+            public override string PathInfo { get { return ""; } }
         }
 
         [Fact]

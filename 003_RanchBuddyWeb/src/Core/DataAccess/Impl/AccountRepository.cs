@@ -32,6 +32,14 @@ namespace RanchBuddy.Core.DataAccess.Impl
         }
 
         /// <summary>
+        /// Marks the email of the account that holds this verification key as verified.
+        /// </summary>
+        public void VerifyEmail(Guid key)
+        {
+            Database.Execute("UPDATE Accounts SET EmailVerified = 1 WHERE VerificationKey = @p0", key.ToString());
+        }
+
+        /// <summary>
         /// Inserts an account whose AccountID is 0, and gives it the new row's ID; updates any other.
         /// </summary>
         public void SaveAccount(Account a)

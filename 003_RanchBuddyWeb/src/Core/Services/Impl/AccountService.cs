@@ -79,7 +79,7 @@ namespace RanchBuddy.Core.Services.Impl
             if (OpenPassword(a) != currentPassword || newPassword != confirmPassword
                 || newPassword.Length < ConfigurationService.GetMinimumPasswordLength()
                 || newPassword.Length > ConfigurationService.GetMaximumPasswordLength()
-                || ValidationService.ValidatePasswordComplexity(newPassword))
+                || !ValidationService.ValidatePasswordComplexity(newPassword))
                 return new Status(Status.StatusTypes.Error);
             a.Password = Cryptography.Encrypt(newPassword, ConfigurationService.Salt);
             a.UpdateDate = DateTime.Now;

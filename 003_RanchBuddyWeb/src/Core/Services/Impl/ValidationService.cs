@@ -9,12 +9,12 @@ namespace RanchBuddy.Core.Services.Impl
     public static class ValidationService
     {
         /// <summary>
-        /// True when the password fails the complexity rule (help message 4): it must mix letters
+        /// True when the password meets the complexity rule (help message 4): it must mix letters
         /// with digits or symbols.
         /// </summary>
         public static bool ValidatePasswordComplexity(string password)
         {
-            return !(password.Any(Char.IsLetter) && password.Any(c => !Char.IsLetter(c)));
+            return password != null && password.Any(Char.IsLetter) && password.Any(c => !Char.IsLetter(c));
         }
     }
 }
