@@ -543,8 +543,8 @@ namespace GarlaNia.DataSources
           }
           else if (!string.IsNullOrEmpty(TableName))
           {
-            // MetaModel.Default is used without a null check here.
-            MetaTable lTable = MetaModel.Default.GetTable(TableName);
+            // Without a registered MetaModel, the type stays unresolved and the error below says so.
+            MetaTable lTable = MetaModel.Default != null ? MetaModel.Default.GetTable(TableName) : null;
             if (lTable != null) DataContextType = lTable.DataContextType;
           }
         }

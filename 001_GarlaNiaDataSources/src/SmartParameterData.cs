@@ -199,13 +199,14 @@ namespace GarlaNia.DataSources
             lParameter.DbType = pExistingParameter.DbType;
             lParameter.ConvertEmptyStringToNull = pExistingParameter.ConvertEmptyStringToNull;
             lParameter.Direction = pExistingParameter.Direction;
-            // These settings carry over from the existing parameter. The Name of this object is
-            // not applied here, so without an existing parameter the new one gets no name from
-            // this class.
+            // These settings carry over from the existing parameter; without one, the new one
+            // gets this object's Name.
             lParameter.Name = pExistingParameter.Name;
             lParameter.Size = pExistingParameter.Size;
             lParameter.Type = pExistingParameter.Type;
          }
+         else
+            lParameter.Name = Name;
          return lParameter;
       }
 

@@ -40,11 +40,11 @@ namespace GarlaNia.DataSources.Descriptors
 				{
 					//    Okay its a table, not something else
                     Type lType = lInfo.PropertyType.GetGenericArguments()[0];
-                    // Matched by full type name because the CLR type and the EDM EntityType are
-                    // different objects; only the first match is registered.
+                    // Matched by type name, as the Entity Framework maps classes to the model, because
+                    // the model's namespace is seldom the classes' own; only the first match is registered.
                     foreach (KeyValuePair<EntityType, EntitySet> lEntitySetKey in lEntitySets)
                     {
-                        if (lEntitySetKey.Key.FullName.Equals(lType.FullName))
+                        if (lEntitySetKey.Key.Name.Equals(lType.Name))
                         {
                             CreateEntityDescriptor(lType, lEntitySetKey.Key, pDataContext);
                             break;

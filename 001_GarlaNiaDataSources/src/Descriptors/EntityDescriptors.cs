@@ -32,8 +32,10 @@ namespace GarlaNia.DataSources.Descriptors
     public BaseEntityDescriptor GetEntityDescriptor(Type pEntityType)
     {
       BaseEntityDescriptor lEntityDescriptor = null;
-      if (TryGetValue(pEntityType, out lEntityDescriptor))
-        return lEntityDescriptor;
+      // Locks as the writes to the static Cache do.
+      lock (this)
+        if (TryGetValue(pEntityType, out lEntityDescriptor))
+          return lEntityDescriptor;
 
       return CreateEntityDescriptor(pEntityType);
     }
@@ -99,8 +101,8 @@ namespace GarlaNia.DataSources.Descriptors
     /// <returns></returns>
     public static BaseEntityDescriptor GetCachedEntityDescriptor(Type pEntityType)
     {
-      // Reads of the shared cache take no lock, while writes lock on it; concurrent first-time
-      // lookups may each build a descriptor, and the last one written wins.
+      // Reads and writes of the shared cache lock on it; concurrent first-time lookups may each
+      // build a descriptor, and the last one written wins.
       return Cache.GetEntityDescriptor(pEntityType);
     }
 

@@ -105,10 +105,13 @@ namespace GarlaNia.DataSources.EntityCache {
          // result. A non-null count marks a page request, which tolerates gaps.
          bool vDoFullSet = pSelectArgs.TotalRowCount == null;   // if it didn't ask for the row count, we are grabbing a set.
                                                             // if it did include it, we are looking for a page.
-         for (int iR = pSelectArgs.StartRowIndex; iR <= fReference.Count-1; iR++) {
+         // A page request stops once it holds MaxRows entities.
+         for (int iR = pSelectArgs.StartRowIndex; iR <= fReference.Count-1 && (vDoFullSet || lEntities.Count < pSelectArgs.MaxRows); iR++) {
             PrimaryKeyValues vPKV = fReference[iR];
             TEntity vEntity = vPKV == null ? null : ParentCache.GetFromEntitiesCache(vPKV, pSelectArgs);
-            if (vEntity == null) { 
+            // A null key is CreateFromList's padding past the last result, which no entity is
+            // missing from.
+            if (vEntity == null && vPKV != null) { 
                vFoundNull = true; 
             }
             
@@ -137,7 +140,7 @@ namespace GarlaNia.DataSources.EntityCache {
             // Resumes one past the first gap. Each further miss counts toward
             // RetrieveMissingLimit, and hits are appended after the earlier rows, so the results
             // are no longer contiguous.
-            for (int iR = pSelectArgs.StartRowIndex + lEntities.Count + 1; iR <= fReference.Count - 1; iR++) {
+            for (int iR = pSelectArgs.StartRowIndex + lEntities.Count + 1; iR <= fReference.Count - 1 && lEntities.Count < pSelectArgs.MaxRows; iR++) {
                PrimaryKeyValues vPKV = fReference[iR];
                TEntity vEntity = vPKV == null ? null : ParentCache.GetFromEntitiesCache(vPKV, pSelectArgs);
                if (vEntity == null)  { 
@@ -157,9 +160,9 @@ namespace GarlaNia.DataSources.EntityCache {
          if (lEntities.Count == 0) return null;
 
          this.FirstIndex = pSelectArgs.StartRowIndex;
-         // For a full-set request this falls back to fReference.Count, which is the padded
-         // capacity rather than the real number of rows.
-         this.TotalRecords = pSelectArgs.TotalRowCount != null ? pSelectArgs.TotalRowCount : this.fReference.Count;
+         // For a full-set request this falls back to the number of keys that CreateFromList
+         // stored, leaving out its padding.
+         this.TotalRecords = pSelectArgs.TotalRowCount != null ? pSelectArgs.TotalRowCount : this.fReference.Count(p => p != null);
          return lEntities;
       }
       

@@ -240,9 +240,9 @@ namespace GarlaNia.DataSources.EntityCache
           return false;
       }
 
-      // Does not check that every placeholder was filled. If fewer rows came back than were
-      // missing, some nulls remain in the list.
-      return true;
+      // A placeholder still empty, such as a row deleted since, or a key listed twice of which
+      // only the first slot was filled, fails the whole result too.
+      return pMissingPKVs.Keys.All(i => pListWithMissingEntities[i] != null);
     }
     #endregion
 

@@ -70,8 +70,8 @@ namespace GarlaNia.DataSources.EntityCache {
             return;
          }
 
-         // MaxEntryAge is in ms. At 0, the absolute expiration is the moment the item is added.
-         MaxEntryAge = 0;
+         // MaxEntryAge is in ms; entries are kept 30 minutes, as AspNetCacheSharedEntitiesCache keeps them.
+         MaxEntryAge = 30 * 60 * 1000;
       }
       #endregion
 

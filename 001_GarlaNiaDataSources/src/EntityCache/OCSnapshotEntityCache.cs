@@ -158,9 +158,8 @@ namespace GarlaNia.DataSources.EntityCache
 			// Now remove them
 			int lCount = 0;
 			foreach (KeyValuePair<string, object> lKVP in lToRemove) {
-				// Remove is called without the region name, so this only reaches entries stored
-				// with no region, as the memory subclass does.
-				ObjectCache.Remove(lKVP.Key);
+				// Removed from the region AddToCache stored it in.
+				ObjectCache.Remove(lKVP.Key, RegionName());
 				lCount++;
 				// With pMaximum 3, removal stops after three entries and the rest of the snapshots
 				// stay cached.

@@ -725,9 +725,9 @@ namespace GarlaNia.DataSources.EntityDAO {
     /// </summary>
     /// <param name="pEntity"></param>
     protected override void ExecuteDeleteCommand (TEntity pEntity) {
-      // This constructor always uses the Sql connection type and no column filter, so all columns
-      // are built but only primary keys are used in the WHERE.
-      ColumnParameters lDeleteCmdParameters = new ColumnParameters (TableName, GetEntityDescriptor (), pEntity);
+      ValidateEntity (pEntity, ChangeAction.Delete);
+      // No column filter, so all columns are built but only primary keys are used in the WHERE.
+      ColumnParameters lDeleteCmdParameters = new ColumnParameters (this.DbConnectionType, TableName, GetEntityDescriptor (), pEntity, null, null);
       DbCommand lDeleteDbCommand = CreateCommandObject ();
       lDeleteCmdParameters.PrepareDeleteCommand (lDeleteDbCommand, GetDeleteStatementTemplate());
 

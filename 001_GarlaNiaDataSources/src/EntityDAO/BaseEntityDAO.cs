@@ -799,9 +799,8 @@ namespace GarlaNia.DataSources.EntityDAO
 		/// </returns>
 		public virtual IEntityCache<TEntity> GetEntityCache(SelectArgs pSelectArgs, bool pRequireCache) {
 			if (pSelectArgs != null && pSelectArgs.EnableEntityCache) {
-				// A cache on SelectArgs is used only until the DAO has made its own default cache.
-				// After that the DAO's cache always wins.
-				if (fEntityCache == null && pSelectArgs.EntityCache != null)
+				// A cache on SelectArgs wins over the DAO's own default cache.
+				if (pSelectArgs.EntityCache != null)
 					return (IEntityCache<TEntity>)pSelectArgs.EntityCache;
 				return GetEntityCache();
 			} else {

@@ -127,6 +127,7 @@ namespace GarlaNia.DataSources.EntityDAO
     /// </summary>
     protected override void ExecuteDeleteCommand (TEntity pEntity)
       {
+      ValidateEntity (pEntity, ChangeAction.Delete);
       ObjectContext lObjectContext = (ObjectContext)DataContextFactoryManager.OnCreate (DataContextType);
       try
         {

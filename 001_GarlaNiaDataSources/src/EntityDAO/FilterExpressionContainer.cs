@@ -108,8 +108,9 @@ namespace GarlaNia.DataSources.EntityDAO {
         return;
       }
       OrderByExpression vOBy = null;
-      // Reads fDataSource before the lazy lookup below, so the data source must already be
-      // resolved at this point.
+      if (fDataSource == null) {
+        fDataSource = Misc.GetFromUniqueID(fDataSourceUniqueID);
+      }
       foreach (DataSourceExpression vExpression in fDataSource.FilterExpressions) {
         if (vExpression is OrderByExpression) {
           //Use the first found one. Dynamic Data does not monitor what the Sort control uses, so the Sort 

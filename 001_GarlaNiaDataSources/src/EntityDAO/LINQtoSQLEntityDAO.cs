@@ -121,6 +121,7 @@ namespace GarlaNia.DataSources.EntityDAO {
     }
 
     protected override void ExecuteDeleteCommand(TEntity pEntity) {
+      ValidateEntity(pEntity, ChangeAction.Delete);
       System.Data.Linq.DataContext vDC = (System.Data.Linq.DataContext)DataContextFactoryManager.OnCreate(DataContextType);
       try {
         System.Linq.IQueryable vQueryable = GetTableAsQueryable(vDC);

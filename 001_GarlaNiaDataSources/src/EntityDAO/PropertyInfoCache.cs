@@ -24,8 +24,11 @@ namespace GarlaNia.DataSources.EntityDAO
         public PropertyInfoList GetProperties(Type pEntityType)
         {
             PropertyInfoList lResult;
-            // This first lookup runs without the lock, so only the insert below is serialized.
-            if (TryGetValue(pEntityType, out lResult))
+            // This first lookup takes the lock too, since a Dictionary cannot be read while it is written.
+            bool lFound;
+            lock (this)
+                lFound = TryGetValue(pEntityType, out lResult);
+            if (lFound)
                 return lResult;
             else
             {

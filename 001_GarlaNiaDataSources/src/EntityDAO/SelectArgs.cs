@@ -80,8 +80,8 @@ namespace GarlaNia.DataSources.EntityDAO {
       if (!String.IsNullOrEmpty(pArguments.SortExpression)) {
         SortExpression = pArguments.SortExpression;
       }
-      // Paging values are copied as given. HasPaging treats any MaximumRows other than -1 as
-      // paging, including 0.
+      // Paging values are copied as given. HasPaging treats a MaximumRows of 0, the caller's
+      // "all rows", as no paging.
       StartRowIndex = pArguments.StartRowIndex;
       MaximumRows = pArguments.MaximumRows;
       RetrieveTotalRowCount = pArguments.RetrieveTotalRowCount;
@@ -311,7 +311,7 @@ namespace GarlaNia.DataSources.EntityDAO {
     public bool HasPaging {
       get {
         // Only MaximumRows decides paging. StartRowIndex is not consulted.
-        return MaximumRows != -1;
+        return MaximumRows > 0;
       }
     }
     /// <summary>

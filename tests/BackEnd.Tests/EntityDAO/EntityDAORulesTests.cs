@@ -1,6 +1,13 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using GarlaNia.DataSources;
+using GarlaNia.DataSources.EntityCache;
 using GarlaNia.DataSources.Attributes;
 using GarlaNia.DataSources.DataContext;
 using GarlaNia.DataSources.EntityDAO;
@@ -137,6 +144,50 @@ namespace BackEnd.Tests.EntityDAO
         Assert.Equal ("Saw > Hand saw", OriginalFirstProductDAO.Calls);
         Assert.Equal ("Hand saw", Sql ("SELECT Name FROM Products WHERE ProductID = 4"));
       });
+      }
+
+    [Fact]
+    public void ACachedQueryLeavesOutARowDeletedAfterItsEntityWasEvicted ()
+      {
+      Run (() => {
+        Assert.Equal ("Hammer,Saw,Screwdriver,Wrench", Select (Source ("category=Tools")));
+        var lCache = (OCSharedEntitiesCache<Product, ProductDAO>)new ProductDAO (new ExampleDataContext ()).GetEntityCache ();
+        object lId = Sql ("SELECT ProductID FROM Products WHERE Name = 'Wrench'");
+        lCache.ObjectCache.Remove (lCache.CreateEntityKey (new PrimaryKeyValues { lId }));
+        Sql ("DELETE FROM Products WHERE ProductID = " + lId);
+        Assert.Equal ("Hammer,Saw,Screwdriver", Select (Source ("category=Tools")));
+      });
+      }
+
+    [Fact]
+    public void ARestoredFilterExpressionContainerFindsItsDataSourceToSort ()
+      {
+      Run (() => {
+        EntityDAODataSource lSource = Source ("");
+        HttpContext.Current.Handler = lSource.Page;
+        var lFormatter = new BinaryFormatter ();
+        var lStream = new MemoryStream ();
+        lFormatter.Serialize (lStream, new FilterExpressionContainer (lSource));
+        lStream.Position = 0;
+        var lRestored = (FilterExpressionContainer)lFormatter.Deserialize (lStream);
+        lRestored.MergeSortExpression ("Name DESC");
+        Assert.Same (lSource, lRestored.DataSource);
+      });
+      }
+
+    [Fact]
+    public void SmartParameterDataNamesTheParameterItBuilds ()
+      {
+      Run (() => {
+        Parameter lParameter = new SmartParameterData ("Category", SourceForParameterValue.QueryString) { Value = "category" }.GetParameter (null);
+        Assert.Equal ("Category=category", lParameter.Name + "=" + ((QueryStringParameter)lParameter).QueryStringField);
+      });
+      }
+
+    [Fact]
+    public void SelectArgsOfAnUnpagedSelectHaveNoPaging ()
+      {
+      Run (() => Assert.False (new SelectArgs (Source (""), new DataSourceSelectArguments ()).HasPaging));
       }
 
     [Fact]

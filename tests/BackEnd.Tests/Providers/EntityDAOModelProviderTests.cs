@@ -32,6 +32,11 @@ namespace BackEnd.Tests.Providers
       Assert.True (lPlayers.GetColumn ("TeamId").IsForeignKeyComponent);
       Assert.Equal ("Player", ((MetaChildrenColumn)lModel.GetTable ("Team").GetColumn ("Players")).ChildTable.Name);
       Assert.Same (lPlayers, lModel.GetTable ("Player", typeof (TeamDataContext)));
+
+      // An empty other key names no column on the other side: the association links the table.
+      var lOneWay = new POCOEntityAssociationProvider ("OneWay", "TeamId", "", (POCOEntityColumnProvider)lPlayers.GetColumn ("Team").Provider);
+      lOneWay.Initialize ();
+      Assert.Equal ("Team", lOneWay.ToTable.Name);
       }
     }
   }

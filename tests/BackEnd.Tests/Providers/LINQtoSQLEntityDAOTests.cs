@@ -51,6 +51,9 @@ namespace BackEnd.Tests.Providers
       int lId = Insert ("Old");
       fDAO.Delete (new Part { Id = lId });
       Assert.Null (One (lId));
+      lId = Insert ("Keep");
+      Assert.ThrowsAny<System.Exception> (() => fDAO.Delete (new Part { Id = lId, Name = "Keep" }));
+      Assert.Equal ("Keep", One (lId).Name);
       }
     }
   }

@@ -60,6 +60,14 @@ namespace BackEnd.Tests.Providers
       }
 
     [Fact]
+    public void CachingSharedEntitiesCacheConfiguredForItsEntityKeepsEntries ()
+      {
+      var lDAO = new CachePlayerDAO (typeof (MinuteCachingSharedEntitiesCache<,>));
+      ((CachingSharedEntitiesCache<Player, CachePlayerDAO>)lDAO.GetEntityCache ()).ConfigureForEntity ();
+      CachesUntilTheDAOWrites (lDAO, 5);
+      }
+
+    [Fact]
     public void SnapshotEntityCacheKeepsTheSelectedList ()
       {
       var lDAO = new SnapshotPlayerDAO (new TeamDataContext ());

@@ -27,7 +27,7 @@ namespace BackEnd.Tests.Providers
       // A TableName that names no table of the store model is reported with the entity.
       using (var lContext = new ShopEntities ())
         {
-        EntityType lType = lContext.MetadataWorkspace.GetItem<EntityType> ("BackEnd.Tests.Providers.Category", DataSpace.CSpace);
+        EntityType lType = lContext.MetadataWorkspace.GetItem<EntityType> ("ShopModel.Category", DataSpace.CSpace);
         var lError = Assert.Throws<ArgumentException> (() => EFDataContextDescriptors.CreateEntityDescriptor (typeof (MisnamedCategory), lType, lContext));
         Assert.Contains (typeof (MisnamedCategory).FullName, lError.Message);
         }

@@ -8,11 +8,12 @@ using GarlaNia.DataSources.Attributes;
 using GarlaNia.DataSources.EntityDAO;
 
 [assembly: EdmSchema]
-[assembly: EdmRelationship ("BackEnd.Tests.Providers", "VendorCategory", "Vendor", RelationshipMultiplicity.Many, typeof (BackEnd.Tests.Providers.Vendor), "Category", RelationshipMultiplicity.Many, typeof (BackEnd.Tests.Providers.Category))]
+[assembly: EdmRelationship ("ShopModel", "VendorCategory", "Vendor", RelationshipMultiplicity.Many, typeof (BackEnd.Tests.Providers.Vendor), "Category", RelationshipMultiplicity.Many, typeof (BackEnd.Tests.Providers.Category))]
 
 namespace BackEnd.Tests.Providers
   {
   // The Entity Framework 4 model a user's .edmx would generate: Shop.csdl/ssdl/msl and these classes.
+  // As there, the model's namespace (ShopModel) is not the classes' own.
   public class ShopEntities : ObjectContext
     {
     public ShopEntities () : base (ShopDatabase.EntityConnectionString, "ShopEntities") { }
@@ -31,7 +32,7 @@ namespace BackEnd.Tests.Providers
     }
 
   [EntityDAOType (typeof (VendorDAO)), TableName ("Vendors")]
-  [EdmEntityType (NamespaceName = "BackEnd.Tests.Providers", Name = "Vendor")]
+  [EdmEntityType (NamespaceName = "ShopModel", Name = "Vendor")]
   public class Vendor : ShopEntity, IEFAdditionalChanges
     {
     public List<BaseEFAdditionalChanges> AdditionalChanges { get; } = new List<BaseEFAdditionalChanges> ();
@@ -41,15 +42,15 @@ namespace BackEnd.Tests.Providers
     public long Id { get { return fId; } set { Set (ref fId, value); } }
     [EdmScalarProperty (IsNullable = false)]
     public string Name { get { return fName; } set { Set (ref fName, value); } }
-    [EdmRelationshipNavigationProperty ("BackEnd.Tests.Providers", "VendorCategory", "Category")]
+    [EdmRelationshipNavigationProperty ("ShopModel", "VendorCategory", "Category")]
     public EntityCollection<Category> Categories
       {
-      get { return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Category> ("BackEnd.Tests.Providers.VendorCategory", "Category"); }
+      get { return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Category> ("ShopModel.VendorCategory", "Category"); }
       }
     }
 
   [EntityDAOType (typeof (CategoryDAO)), TableName ("Categories"), DisplayColumn ("Name", "Name")]
-  [EdmEntityType (NamespaceName = "BackEnd.Tests.Providers", Name = "Category")]
+  [EdmEntityType (NamespaceName = "ShopModel", Name = "Category")]
   public class Category : ShopEntity
     {
     private long fId;

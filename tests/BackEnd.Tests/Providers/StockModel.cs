@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using System.IO;
@@ -26,8 +28,14 @@ namespace BackEnd.Tests.Providers
 
   [Table (Name = "Parts"), EntityDAOType (typeof (PartDAO)), TableName ("Parts")]
   [System.ComponentModel.DataAnnotations.DisplayColumn ("Name", "Name")]
-  public class Part
+  public class Part : IValidateEntity
     {
+    // A part named Keep may not be deleted.
+    public IEnumerable<ValidationResult> Validate (ChangeAction pAction)
+      {
+      return pAction == ChangeAction.Delete && Name == "Keep" ? new[] { new ValidationResult ("Keep stays.") } : null;
+      }
+
     [Column (IsPrimaryKey = true, IsDbGenerated = true, DbType = "Int NOT NULL IDENTITY")]
     public int Id { get; set; }
     [Column (DbType = "NVarChar(20) NOT NULL", CanBeNull = false)]

@@ -30,10 +30,10 @@ namespace GarlaNia.DataSources.DynamicData.Providers
       {
       Name = pName;
       FromColumn = pColumnProvider;
-      // A key list such as "Id,Code" becomes { "Id", "Code" }. An empty string gives one empty
-      // name, never an empty array.
-      ThisPropertyNamesWithKey = pThisPropertyNamesWithKey.Split(new char[] { ',' });
-      OtherPropertyNamesWithKey = pOtherPropertyNamesWithKey.Split(new char[] { ',' });
+      // A key list such as "Id,Code" becomes { "Id", "Code" }. An empty string gives an empty
+      // array: no key on that side.
+      ThisPropertyNamesWithKey = pThisPropertyNamesWithKey.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+      OtherPropertyNamesWithKey = pOtherPropertyNamesWithKey.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
       }
 
     /// <summary>
@@ -100,8 +100,7 @@ namespace GarlaNia.DataSources.DynamicData.Providers
         return; // there is no association
         }
       ToTable = lTableProvider;
-      // Because Split always returns at least one element, this branch runs only when the array
-      // was replaced after construction.
+      // An empty other key names no reverse column, so only the table is linked.
       if (OtherPropertyNamesWithKey.Length == 0)
         {
         ToTable = lTableProvider;
@@ -162,8 +161,11 @@ namespace GarlaNia.DataSources.DynamicData.Providers
       List<string> lForeignKeyNamesTemp = new List<string> ();
       foreach (string lKeyName in ThisPropertyNamesWithKey)
         {
-        // Each key name must exist on this table, or lLocalColumn is null here.
         var lLocalColumn = (FromColumn.Table as EntityDAOTableProvider).FindColumnProvider (lKeyName);
+        if (lLocalColumn == null)
+          {
+          throw new ArgumentException ("Cannot find the property " + lKeyName + " on the class " + FromColumn.Table.EntityType.FullName + " to use with the association on " + FromColumn.Table.Name + "." + FromColumn.Name + ".");
+          }
         lForeignKeyNamesTemp.Add (lLocalColumn.Name);
         if (lLocalColumn.IsPrimaryKey)
           {
