@@ -95,7 +95,8 @@ namespace RanchBuddy.Web.Controllers
         {
             Account a = new WebContext().Account;
 
-            UpdateModel(a, new[] { "FirstName", "LastName", "Email", "Zipcode", "HomePhone", "WorkPhone", "CellPhone", "Birthdate", "Website", "SecretQuestion", "SecretAnswer" });
+            if (!TryUpdateModel(a, new[] { "FirstName", "LastName", "Email", "Zipcode", "HomePhone", "WorkPhone", "CellPhone", "Birthdate", "Website", "SecretQuestion", "SecretAnswer" }))
+                return View(a);
 
             AccountRepository ar = new AccountRepository();
             ar.SaveAccount(a);
