@@ -39,10 +39,26 @@ namespace BackEnd.Tests.Site
         [Fact]
         public void CompanyUrlsTakeTheCompanyRouteAndOthersTheDefault()
         {
+            // Routing starts System.Web too, so it runs in a domain of its own (see below).
+            AppDomain domain = AppDomain.CreateDomain("Routes", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(MatchCompanyAndAccountUrls);
+                Assert.Equal("Acme", domain.GetData("company"));
+                Assert.Equal("Account VerifyEmailAccount key", domain.GetData("account"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void MatchCompanyAndAccountUrls()
+        {
             RouteCollection routes = new RouteCollection();
             MvcApplication.RegisterRoutes(routes);
-            Assert.Equal("Acme", routes.GetRouteData(new PathContext("~/Company/Index/Acme")).Values["companyName"]);
-            Assert.Equal("Account VerifyEmailAccount key", string.Join(" ", routes.GetRouteData(new PathContext("~/Account/VerifyEmailAccount/key")).Values.Values));
+            AppDomain.CurrentDomain.SetData("company", routes.GetRouteData(new PathContext("~/Company/Index/Acme")).Values["companyName"]);
+            AppDomain.CurrentDomain.SetData("account", string.Join(" ", routes.GetRouteData(new PathContext("~/Account/VerifyEmailAccount/key")).Values.Values));
         }
 
         private class PathContext : HttpContextBase
