@@ -192,8 +192,8 @@ namespace GarlaNia.DataSources.Designer
                                 if (aMiParms.Length == pc.Count) {
                                     for (int count = 0; count < aMiParms.Length; count++)
                                     {
-                                        ParameterInfo miPLoop = (ParameterInfo)aMiParms[count];
-                                        Parameter pcLoop = (Parameter)pc[count];
+                                        ParameterInfo miPLoop = aMiParms[count];
+                                        Parameter pcLoop = pc[count];
                                         if (miPLoop.ParameterType == typeof(SelectArgs))
                                         {
                                             // only a place holder parameter matches a SelectArgs parameter.
@@ -310,7 +310,7 @@ namespace GarlaNia.DataSources.Designer
             bool first = true;
             for (int count = 0;count < pi.Length; count++)
             {
-                ParameterInfo piLoop = (ParameterInfo)pi[count];
+                ParameterInfo piLoop = pi[count];
                 // Parameters are joined with ", ". For example, a method taking SelectArgs and an
                 // int id shows as "(SelectArgs, id [type: Int32])".
                 if (!first)
@@ -367,7 +367,7 @@ namespace GarlaNia.DataSources.Designer
             // the fMethods lookup below.
             if (MethodsListBox.SelectedIndex < 0)
                 return;
-            fSelectedMethodInfo = (MethodInfo)fMethods[MethodsListBox.SelectedIndex];
+            fSelectedMethodInfo = fMethods[MethodsListBox.SelectedIndex];
             MethodName = fSelectedMethodInfo.Name;
 
             object[] attr = Attribute.GetCustomAttributes(fSelectedMethodInfo, typeof(System.ComponentModel.DescriptionAttribute), true);
