@@ -86,7 +86,7 @@ namespace GarlaNia.DataSources.Descriptors
             case "MaxLength":
               if (vFacet.IsUnbounded)
                 {
-                lMaxLength = 2147483647; /* max */
+                lMaxLength = int.MaxValue;
                 }
               else if (vFacet.Value != null && vFacet.Value is int)
                 {

@@ -7,7 +7,7 @@ namespace GarlaNia.DataSources.EntityCache
 {
   /// <summary>
   /// This is an implementation of OCSharedEntitiesCache that uses .NET 4.0's
-  /// ObjectCache class and specifically use the MemoryObjectCache of that
+  /// ObjectCache class and specifically use the MemoryCache of that
   /// framework.
   /// </summary>
   /// <typeparam name="TEntity"></typeparam>

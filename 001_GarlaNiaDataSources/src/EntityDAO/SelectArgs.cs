@@ -527,7 +527,7 @@ namespace GarlaNia.DataSources.EntityDAO {
     }
     /// <summary>
     /// Adds the WhereClause to an IQueryable.  This allows you to prepare an IQueryable expression for
-    /// use in other methods, like Iterable.Count and EntityCache. 
+    /// use in other methods, like Queryable.Count and EntityCache. 
     /// </summary>
     /// <param name="pQuery">The IQueryable from getting the Enitity Object or some earlier creation of the WhereClause.</param>
     /// <returns>The Where Clause created by Dynamic Linq based on this SelectArgs WhereClause and parameter values.</returns>
@@ -557,7 +557,7 @@ namespace GarlaNia.DataSources.EntityDAO {
     }
     /// <summary>
     /// Adds the SortExpression to an IQueryable. This allows you to prepare an IQueryable expression for
-    /// use in other methods, like Iterable.Count and EntityCache. 
+    /// use in other methods, like Queryable.Count and EntityCache. 
     /// </summary>
     /// <param name="pQuery">The IQueryable from getting the Enitity Object or some earlier creation of the WhereClause.</param>
     /// <returns>The Sorted IQuerable created by Dynamic Linq based on this SelectArgs WhereClause and parameter values.</returns>

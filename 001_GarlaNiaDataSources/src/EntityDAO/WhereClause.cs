@@ -320,8 +320,8 @@ namespace GarlaNia.DataSources.EntityDAO
     internal WhereClause (SerializationInfo pInfo, StreamingContext pContext)
     {
       // The keys WC_Clause, WC_Count and P0 to Pn-1 must match those written by GetObjectData.
-      this.Clause = (string)pInfo.GetString ("WC_Clause");
-      int parameterCount = (int)pInfo.GetInt32 ("WC_Count");
+      this.Clause = pInfo.GetString ("WC_Clause");
+      int parameterCount = pInfo.GetInt32 ("WC_Count");
       for (int i = 0; i < parameterCount; i++) {
         DbParameterData parameter = (DbParameterData)pInfo.GetValue("P" +i.ToString(), typeof(DbParameterData));
         fParameters.Add (parameter);
