@@ -39,13 +39,22 @@ namespace BackEnd.Tests.Site
         [Fact]
         public void CompanyUrlsTakeTheCompanyRouteAndOthersTheDefault()
         {
-            // Routing starts System.Web too, so it runs in a domain of its own (see below).
-            AppDomain domain = AppDomain.CreateDomain("Routes", null, AppDomain.CurrentDomain.SetupInformation);
+            Assert.Equal(new[] { "Acme", "Account VerifyEmailAccount key" },
+                RunInADomainOfItsOwn(MatchCompanyAndAccountUrls, "company", "account"));
+        }
+
+        /// <summary>
+        /// System.Web's runtime, which routing and the session start, takes over the configuration of
+        /// the AppDomain it runs in, which the other tests read: pBody runs in a domain of its own and
+        /// gives back the values it stored under pNames.
+        /// </summary>
+        private static object[] RunInADomainOfItsOwn(CrossAppDomainDelegate pBody, params string[] pNames)
+        {
+            AppDomain domain = AppDomain.CreateDomain(pBody.Method.Name, null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
-                domain.DoCallBack(MatchCompanyAndAccountUrls);
-                Assert.Equal("Acme", domain.GetData("company"));
-                Assert.Equal("Account VerifyEmailAccount key", domain.GetData("account"));
+                domain.DoCallBack(pBody);
+                return pNames.Select(domain.GetData).ToArray();
             }
             finally
             {
@@ -88,19 +97,8 @@ namespace BackEnd.Tests.Site
         [Fact]
         public void SignInStateShowsLogInAndRegisterOrLogOut()
         {
-            // System.Web's runtime takes over the configuration of the AppDomain that starts it, which
-            // the other tests read: the session and the menus run in a domain of their own.
-            AppDomain domain = AppDomain.CreateDomain("SignInState", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                domain.DoCallBack(ShowLogInRegisterLogOutAboutAndHidden);
-                Assert.Equal("True True False True False", domain.GetData("signed out"));
-                Assert.Equal("False False True True False", domain.GetData("signed in"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            Assert.Equal(new[] { "True True False True False", "False False True True False" },
+                RunInADomainOfItsOwn(ShowLogInRegisterLogOutAboutAndHidden, "signed out", "signed in"));
         }
 
         private static void ShowLogInRegisterLogOutAboutAndHidden()
